@@ -1,0 +1,11 @@
+using System.IO.Ports;
+
+namespace DalsaNex
+{
+    /// <summary>
+    /// An internal class that declares no members.
+    /// </summary>
+    class WizardBCurtain
+    {
+    }
+}
