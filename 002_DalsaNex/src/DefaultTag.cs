@@ -27,9 +27,8 @@ namespace DalsaNex
         }
 
         /// <summary>
-        /// Returns the entry of Values paired with the "Value" category, with its first 5
-        /// characters and its last character removed. For example, a 10-character entry gives the 4
-        /// characters at positions 5 to 8.
+        /// Returns the entry of Values paired with the "Value" category without its "[MIRINIA."
+        /// prefix and closing "]": "[MIRINIA.409852]" gives "409852".
         /// </summary>
         public string findAddress()
         {
@@ -43,8 +42,8 @@ namespace DalsaNex
 
             string tosplit = Values[val];
 
-            // The entry must be at least 6 characters long. Otherwise Substring throws.
-            tosplit = tosplit.Substring(5, tosplit.Length - 6);
+            // The entry must be at least 10 characters long. Otherwise Substring throws.
+            tosplit = tosplit.Substring(9, tosplit.Length - 10);
 
             return tosplit;
 
