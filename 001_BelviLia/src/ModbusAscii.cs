@@ -77,7 +77,7 @@ namespace BelviLia
         #region Public Functions
 
         private MIRINIASerial SerialConnection;
-        public ProgressWindow thisProg;
+        public object thisProg; // a ProgressWindow; typed object so ModbusAscii loads where WPF is missing
         //The constructor instantiates the class from the MIRINIASerial class object and passes it in.
         public ModbusAscii(MIRINIASerial serconn)
         {
@@ -105,7 +105,7 @@ namespace BelviLia
         internal void showProgWindow()
         {
             // ShowDialog blocks the calling thread until the window closes.
-            thisProg.ShowDialog();
+            ((ProgressWindow)thisProg).ShowDialog();
         }
         /// <summary>
         /// 0x2F 47 Enter Configuration Mode
