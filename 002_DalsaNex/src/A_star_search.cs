@@ -30,7 +30,7 @@ namespace DalsaNex
             Point end = GetOffsetPoint(sink, rectSink);
 
             // Setup A* data
-            List<Point> closedset = new List<Point>();
+            HashSet<Point> closedset = new HashSet<Point>();
             List<Point> openSet = new List<Point>();
             openSet.Add(start);
             Dictionary<Point, Point> came_from = new Dictionary<Point, Point>();
@@ -162,9 +162,9 @@ namespace DalsaNex
             return total_path;
         }
 
-        // This is a function comparing the distance between x and y coordinates between
-        // the start and goal to which ever coordinate is further apart is selected, along
-        // with a modifier to make it slightly higher than the dynamic cost of the path.
+        // The distance between start and goal counted along x plus along y, the exact cost
+        // of a free route in four directions, with a modifier to make it slightly higher
+        // than the dynamic cost of the path.
         // This heuristic function has the anchor block prioritize points near it in the
         // path that takes it closer to the goal
         private static double heuristicCostEstimate(Point neighbor, Point goal)
@@ -175,7 +175,7 @@ namespace DalsaNex
             // exceeds 32767.
             Int16 X = Convert.ToInt16(Math.Abs(neighbor.X - goal.X));
             Int16 Y = Convert.ToInt16(Math.Abs(neighbor.Y - goal.Y));
-            H = Math.Max(X, Y);
+            H = X + Y;
             H *= 1 + w;
             return H;
         }

@@ -612,6 +612,11 @@ namespace DalsaNex
         private bool isSelected;
         public event PropertyChangedEventHandler PropertyChanged;
 
+        static Connection()
+        {
+            DefaultStyleKeyProperty.OverrideMetadata(typeof(Connection), new FrameworkPropertyMetadata(typeof(Connection)));
+        }
+
         /// <summary>
         /// Initializes connections between two connectors.
         /// </summary>

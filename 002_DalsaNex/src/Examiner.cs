@@ -5,7 +5,6 @@ using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using BelviLia;
-using Wpf.TabControl;
 using System.Windows;
 using System.Windows.Controls;
 using DalsaNex.OutBuffer;
@@ -123,7 +122,7 @@ namespace DalsaNex
             MIRINIASelectForm selectForm = new MIRINIASelectForm();
             // Conn stays null when the dialog is cancelled or not accepted. Later code relies on
             // checkForValidMIRINIA to notice this before any read.
-            var result = selectForm.ShowDialogIfNeeded();
+            var result = selectForm.ShowDialogIfNeeded(true, false);
 
             if (result == true)
             {
@@ -139,7 +138,7 @@ namespace DalsaNex
             dGridNM = nodeNum;
             NMtoUse = thisManager;
             MIRINIASelectForm selectForm = new MIRINIASelectForm();
-            bool? result = selectForm.ShowDialogIfNeededEdit();
+            bool? result = selectForm.ShowDialogIfNeededEdit(true);
 
             if (result == true)
             {

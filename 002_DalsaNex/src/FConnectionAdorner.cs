@@ -7,17 +7,16 @@ using System.Windows.Input;
 
 namespace DalsaNex
 {
-    internal class FConnectionAdorner : Adorner
+    internal class ConnectionAdorner : Adorner
     {
         private Thumb startThumb;
         private Thumb endThumb;
         private Connection selectedLine;
         private VisualCollection visualChildren;
         /// <summary>
-        /// Works only when the adorned element is a Connection; selectedLine would be null
-        /// otherwise and the drag handlers and ArrangeOverride would dereference it.
+        /// Shows the ends of a selected connection; the canvas is the one it lies on.
         /// </summary>
-        public FConnectionAdorner(UIElement adornedElement)
+        public ConnectionAdorner(DesignerCanvas designerCanvas, Connection adornedElement)
             : base(adornedElement)
         {
             // The thumbs must live in a VisualCollection owned by this adorner, or they would

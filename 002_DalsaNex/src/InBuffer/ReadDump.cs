@@ -15,7 +15,7 @@ namespace DalsaNex.InBuffer {
     /// ":" followed by two uppercase hex digits per byte. The sections may be preceded by
     /// "/Tag/value" header lines.
     /// </summary>
-    static class ReadDump {
+    public static class ReadDump {
 
         /// <summary>
         /// Writes the dump without a header, so ProcessDump finds the first ":" at position 0 and

@@ -6,6 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using BelviLia;
+using Block = BelviLia.Block;
 
 namespace DalsaNex.OutBuffer
 {
