@@ -1483,15 +1483,15 @@ namespace DalsaNex
                                 if (offpageconnectors.offpageconnectorNames.Contains(id))
                                 {
                                     OffPageConnector op = offpageconnectors.getOFFpageConnector(id);
-                                    op.addItem(di);
+                                    op.addItem(h);
                                 }
                                 else
                                 {
                                     // The constructor registers itself with the list it is given.
                                     // The local variable is not used after that.
-                                    OffPageConnector fake = new OffPageConnector(di, id, bas.thisNodeManager.offpageconnectors);
+                                    OffPageConnector fake = new OffPageConnector(h, id, bas.thisNodeManager.offpageconnectors);
                                 }
-                                di.OffPageName = id;
+                                h.OffPageName = id;
                                 page.addConnection(di, h, initemNumber);
                             }
 
@@ -1505,13 +1505,13 @@ namespace DalsaNex
                                 if (offpageconnectors.offpageconnectorNames.Contains(id))
                                 {
                                     OffPageConnector op = offpageconnectors.getOFFpageConnector(id);
-                                    op.addItem(di);
+                                    op.addItem(h);
                                 }
                                 else
                                 {
-                                    OffPageConnector fake = new OffPageConnector(di, id, bas.thisNodeManager.offpageconnectors);
+                                    OffPageConnector fake = new OffPageConnector(h, id, bas.thisNodeManager.offpageconnectors);
                                 }
-                                di.OffPageName = id;
+                                h.OffPageName = id;
                                 page.addConnection(h, di, outOutputNumber);
                             }
                         }

@@ -89,7 +89,7 @@ namespace DalsaNex.OutBuffer
             // Both files go under the user's roaming application data folder. The folder is
             // created if it is missing, and the files are overwritten on every call.
             string appData = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
-            string folder = string.Format("{0}\\{1}", appData, "WelneRio");
+            string folder = string.Format("{0}\\{1}", appData, "Northwind Controls");
             if (!Directory.Exists(folder))
             {
                 Directory.CreateDirectory(folder);

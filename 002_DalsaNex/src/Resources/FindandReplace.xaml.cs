@@ -1022,7 +1022,7 @@ namespace DalsaNex.Resources
 
                 //see if this item is the input to a block
                 List<Connector> connectors = new List<Connector>();
-                thisPage.GetConnectors(this, connectors);
+                thisPage.GetConnectors(thisitem, connectors);
                 foreach (Connector c in connectors)
                     foreach (Connection cs in c.Connections)
                         if (cs.Source.ParentDesignerItem == thisitem)
