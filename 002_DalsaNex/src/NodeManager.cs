@@ -997,6 +997,8 @@ namespace DalsaNex
                             bas.addTab(fake);
                     }
                 }
+                // Every page's tags have passed checkTempList, so the saved inheritance links can be rebuilt.
+                inheritanceManager.reloadList();
                 //If tehy are titleblocks, the node and page numbers there need updated after the canvas has it's number assigned.
                 foreach (DesignerCanvas page in ExistingCanvas)
                 {
