@@ -166,19 +166,7 @@ namespace DalsaNex
         /// </summary>
         public void DeleteAllChildren()
         {
-            foreach (Connection connection in Children.OfType<Connection>().ToList())
-            {
-                connection.unloadConnection();
-            }
-            foreach (DesignerItem item in Children.OfType<DesignerItem>())
-            {
-                if (item.offscreenBlock != null && item.offscreenBlock.theseOffpages.Contains(item))
-                {
-                    item.offscreenBlock.removeItem(item);
-                }
-            }
-            SelectionService.ClearSelection();
-            Children.Clear();
+            delete(Children.OfType<ISelectable>().ToList());
         }
 
         /// <summary>
