@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Linq;
+using System.Reflection;
 using System.Windows;
 using BelviLia;
 using DalsaNex.InBuffer;
@@ -36,22 +38,33 @@ namespace DalsaNex.Tests
         }
 
         [Fact]
+        public void Open_TellsACompressedDrawingFromPlainXml_ByTheGzipHeader()
+        {
+            string file = Path.Combine(Path.GetTempPath(), "PageTests.pfsc");
+            using (GZipStream zip = new GZipStream(File.Create(file), CompressionMode.Compress))
+            {
+                zip.WriteByte((byte)'<');
+            }
+            Assert.True(NodeManager.FileChecker.CheckSignature(file, 3, "1F-8B-08"));
+            File.WriteAllText(file, "<Root/>");
+            Assert.False(NodeManager.FileChecker.CheckSignature(file, 3, "1F-8B-08"));
+            File.WriteAllText(file, "<");
+            Assert.False(NodeManager.FileChecker.CheckSignature(file, 3, "1F-8B-08"));
+        }
+
+        [Fact]
         public void ProcessDump_ReadsTheVersionsFromTheHeader_AndEverySection()
         {
             string file = Path.Combine(Path.GetTempPath(), "PageTests.pfscr");
-            string dump = "/FWMaj/5\n/BWMaj/2\n/BWMin/0\n/MMVer/3\n";
-            for (int i = 1; i <= 15; i++)
-            {
-                dump += ":" + i.ToString("X2");
-            }
-            File.WriteAllText(file, dump);
+            // the fifteen sections in PrepareDump's parameter order; the first is empty
+            object[] sections = Enumerable.Range(0, 15).Select(i => (object)Enumerable.Repeat((byte)(i * 17), i).ToArray()).ToArray();
+            string dump = (string)typeof(ReadDump).GetMethod("PrepareDump", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, sections);
+            File.WriteAllText(file, "/FWMaj/5\n/BWMaj/2\n/BWMin/0\n/MMVer/3\n" + dump);
             byte[] name, config, sequence, analogRet, discreteRet, analogVol, discreteVol, inputs, registers, coils, analogBroadcast, discreteBroadcast, analogStart, discreteStart, system;
             MIRINIAItemDef def = ReadDump.ProcessDump(file, out config, out name, out sequence, out discreteRet, out discreteVol, out analogRet, out analogVol,
                 out inputs, out registers, out coils, out analogBroadcast, out discreteBroadcast, out analogStart, out discreteStart, out system);
             Assert.Equal(new[] { 2, 3 }, new[] { def.BLOCKWARE_MAJOR_VERSION, def.MEMORY_MAP_VERSION });
-            // the order PrepareDump writes them in
-            Assert.Equal(Enumerable.Range(1, 15).Select(i => new[] { (byte)i }),
-                new[] { name, config, sequence, analogRet, discreteRet, analogVol, discreteVol, analogStart, discreteStart, analogBroadcast, discreteBroadcast, system, inputs, registers, coils });
+            Assert.Equal(sections, new[] { config, name, sequence, discreteRet, discreteVol, analogRet, analogVol, inputs, registers, coils, analogBroadcast, discreteBroadcast, analogStart, discreteStart, system });
         }
     }
 }
