@@ -441,8 +441,9 @@ namespace DalsaNex
         }
 
         /// <summary>
-        /// Restores the tags and the parameter flag, and puts the item back in its off-page group: a
-        /// tag that feeds other pages through Offpageable, any other item by its OffPageName.
+        /// Restores the tags (their Modbus addresses taken, as the tag dialogs expect) and the
+        /// parameter flag, and puts the item back in its off-page group: a tag that feeds other
+        /// pages through Offpageable, any other item by its OffPageName.
         /// </summary>
         private static void openTags(XElement saved, DesignerItem item, NodeManager manager, bool comp)
         {
@@ -452,6 +453,7 @@ namespace DalsaNex
                 item.dt = new DataTag("Bit", null);
                 openValues(tag, item.dt);
                 item.dt.TagBlock = item;
+                (item.dt.valueType == "register" ? manager.MDBList.usedRegs : manager.MDBList.usedCoils)[Convert.ToInt16(item.dt.sourceAddress)] = item;
                 item.dt.thingsToInherit = saved.Element("thingsToInherit").Elements().ToDictionary(thing => (string)thing.Attribute("Key"), thing => thing.Value);
                 if (saved.Element("multiStates") != null)
                 {
@@ -467,6 +469,7 @@ namespace DalsaNex
                 item.at = new AlarmTag();
                 openValues(tag, item.at);
                 item.at.TagBlock = item;
+                manager.MDBList.usedCoils[Convert.ToInt16(item.at.sourceAddress)] = item;
             }
             if (saved.Element("ParamFlag") != null)
             {
