@@ -213,6 +213,15 @@ namespace DalsaNex
                 {
                     item.offscreenBlock.removeItem(item);
                 }
+                // A deleted tag frees its Modbus address.
+                ModbusList addresses = basic_settup.Instance.thisNodeManager.MDBList;
+                foreach (Dictionary<int, DesignerItem> used in new[] { addresses.usedRegs, addresses.usedCoils })
+                {
+                    foreach (int address in used.Where(pair => pair.Value == item).Select(pair => pair.Key).ToList())
+                    {
+                        used.Remove(address);
+                    }
+                }
                 Children.Remove(item);
             }
             SelectionService.ClearSelection();
