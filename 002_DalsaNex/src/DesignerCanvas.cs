@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Input;
 using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml.Linq;
@@ -175,6 +176,8 @@ namespace DalsaNex
         /// </summary>
         public XElement Save()
         {
+            // A comment still being edited takes its text back first.
+            Keyboard.ClearFocus();
             XElement page = Save(Children.OfType<DesignerItem>(), Children.OfType<Connection>());
             page.AddFirst(new XElement("Node", Node), new XElement("Page", Page), new XElement("Description", Description),
                 new XElement("Width", Width), new XElement("Height", Height), new XElement("MaxWidth", MaxWidth), new XElement("MaxHeight", MaxHeight));
