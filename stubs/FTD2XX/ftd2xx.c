@@ -100,7 +100,11 @@ static void answer(uint8_t *b, int n)
     else if (fc == 0x2F || fc == 0x2E)
         config = fc == 0x2F;
     else if (s == 0 && config)
+    {
         memcpy(sect[0], b + 2, cfgLen = n - 2);
+        /* the block-list CRC: word 2 of memory map 3's config info, low byte first */
+        reg[9609] = (uint16_t)(sect[0][4] | sect[0][5] << 8);
+    }
     else if (s > 0 && config && n == 132)
         memcpy(sect[s] + (b[2] | b[3] << 8), b + 4, 128);
     else if (slot(fc, 0) == 0)
