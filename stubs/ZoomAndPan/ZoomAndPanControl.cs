@@ -37,13 +37,14 @@ namespace ZoomAndPan
 
         /// <summary>
         /// Zooms (at once, not animated) and scrolls so that contentRect, in content coordinates,
-        /// fills the view, never below MinContentScale.
+        /// fills the view, never below MinContentScale nor above ten times.
         /// </summary>
         public void AnimatedZoomTo(Rect contentRect)
         {
             // A tab selected just before this call is laid out first, so the view size is known.
             UpdateLayout();
-            scale = Math.Max(MinContentScale, Math.Min(viewport.Width / contentRect.Width, viewport.Height / contentRect.Height));
+            // A band of no size would zoom without end: the zoom stops at ten times.
+            scale = Math.Max(MinContentScale, Math.Min(10, Math.Min(viewport.Width / contentRect.Width, viewport.Height / contentRect.Height)));
             ContentOffsetX = contentRect.X + (contentRect.Width - viewport.Width / scale) / 2;
             ContentOffsetY = contentRect.Y + (contentRect.Height - viewport.Height / scale) / 2;
         }
