@@ -18,7 +18,7 @@ enum { NREG = 10000, NCOIL = 10000, NSECT = 15, CAP = 0x10080 };
 
 static uint16_t reg[NREG];
 static uint8_t coil[NCOIL], sect[NSECT][CAP], line[1024], out[1040];
-static int cfgLen, nLine, nOut, pos, isOpen, config, ready;
+static int cfgLen = 50, nLine, nOut, pos, isOpen, config, ready;
 
 static void init(void)
 {
