@@ -257,13 +257,17 @@ namespace DalsaNex
         private void paste()
         {
             SelectionService.ClearSelection();
-            foreach (ISelectable pasted in openItems(XElement.Parse((string)Clipboard.GetData(clipboardFormat)), false, true))
+            XElement copied = XElement.Parse((string)Clipboard.GetData(clipboardFormat));
+            // The copies are placed aside before opening, so their lines are routed once, there.
+            foreach (XElement place in copied.Elements("DesignerItems").Elements("DesignerItem").SelectMany(saved => new[] { saved.Element("Left"), saved.Element("Top") }))
+            {
+                place.SetValue((double)place + 20);
+            }
+            foreach (ISelectable pasted in openItems(copied, false, true))
             {
                 DesignerItem item = pasted as DesignerItem;
                 if (item != null)
                 {
-                    SetLeft(item, GetLeft(item) + 20);
-                    SetTop(item, GetTop(item) + 20);
                     if (item.Content is VisualBlock)
                     {
                         number((VisualBlock)item.Content);
