@@ -653,11 +653,10 @@ namespace DalsaNex
                                 int value = (bytesToProcess[0] & bit) > 0 ? 1 : 0;
                                 if (vals.ContainsKey(1))
                                 {
-                                    // Within each polled discrete word, the low byte (index 0)
-                                    // fills slots j*16+8..j*16+15 and the high byte fills
-                                    // j*16..j*16+7, so bit k of the high byte of word 0 lands in
-                                    // slot k. The retentive-volatile loop below uses the opposite
-                                    // byte order, so the two must not be merged blindly.
+                                    // Within each polled discrete word, the high byte (index 0)
+                                    // fills slots j*16+8..j*16+15 and the low byte fills
+                                    // j*16..j*16+7, so bit k of the low byte of word 0 lands in
+                                    // slot k.
                                     vals[1][j * 16 + 8 + k] = value.ToString();
                                 }
                             }
@@ -742,11 +741,9 @@ namespace DalsaNex
                                 int value = (bytesToProcess[0] & bit) > 0 ? 1 : 0;
                                 if (vals.ContainsKey(5))
                                 {
-                                    // Unlike the discrete output and retentive discrete loops,
-                                    // here the low byte fills j*16+0..7 and the high byte fills
-                                    // j*16+8..15. The slot order must match how "5." indexes were
-                                    // assigned when the address table was built.
-                                    vals[5][j * 16 + k] = value.ToString();
+                                    // As in the loops above, the high byte fills j*16+8..15,
+                                    // the slots the "5." indexes were given for bits 8..15.
+                                    vals[5][j * 16 + 8 + k] = value.ToString();
                                 }
                             }
                             for (int k = 0; k < 8; k++)
@@ -755,7 +752,7 @@ namespace DalsaNex
                                 int value = (bytesToProcess[1] & bit) > 0 ? 1 : 0;
                                 if (vals.ContainsKey(5))
                                 {
-                                    vals[5][j * 16 +8 + k] = value.ToString();
+                                    vals[5][j * 16 + k] = value.ToString();
                                 }
                             }
                         }
