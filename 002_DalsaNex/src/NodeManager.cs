@@ -241,6 +241,7 @@ namespace DalsaNex
             }
             offpageconnectors = null;
             offpageconnectors = new OffPageConnectorList();
+            inheritanceManager = new InheritanceManager();
             ExistingCanvas = new List<DesignerCanvas>();
             // The Modbus list is rebuilt on the new canvas list. Line 241 then replaces
             // ExistingCanvas again, so from here on the two hold different lists.
@@ -326,10 +327,10 @@ namespace DalsaNex
                 if (Nodes.ContainsKey(i) && dc.Node == Nodes[i].NodeNumber)
                 {
                     // Page 0 means no page number has been given yet, so the canvas takes the next
-                    // number after the current page count. With 3 pages it becomes page 4.
+                    // number after the node's highest page. With pages 2 and 3 it becomes page 4.
                     if (dc.Page == 0)
                     {
-                        dc.Page = Nodes[i].NodePages.Count + 1;
+                        dc.Page = Nodes[i].NodePages.Keys.DefaultIfEmpty().Max() + 1;
                         Nodes[i].NodePages.Add(dc.Page, dc);
                         ExistingCanvas.Add(dc);
                         MDBList.addCanvas(dc);

@@ -78,11 +78,12 @@ namespace DalsaNex.OutBuffer
             // Referencing tags are held back and added after the page's other data tags; this
             // ordering is per page, not across the whole design.
             List<DataTag> refList = new List<DataTag>();
-            // Only direct children of the canvas that are DesignerItems are scanned.
+            // Only direct children of the canvas that are DesignerItems are scanned. A flag not yet
+            // connected has no tag and is passed over.
             foreach (DesignerItem x in dc.Children.OfType<DesignerItem>())
             {
                 DesignerItem di = x;
-                if (di.itemType == "DataTagFlag")
+                if (di.itemType == "DataTagFlag" && di.dt != null)
                 {
                     if (!di.dt.referencing)
                     {

@@ -70,8 +70,8 @@ namespace DalsaNex.Resources
         }
 
         /// <summary>
-        /// Highlights the selected block, switches to the tab showing its page, and zooms the page
-        /// around the block.
+        /// Highlights the selected block, switches to the tab showing its page (opening it again if
+        /// it was closed), and zooms the page around the block.
         /// </summary>
         public void selectedChange(object sender, SelectedCellsChangedEventArgs e)
         {
@@ -88,10 +88,6 @@ namespace DalsaNex.Resources
                 foreach (int i in thisNode.NodePages.Keys)
                 {
                     tempcanv = thisNode.NodePages[i];
-                    // Assumes each page canvas sits in a Border inside a ZoomAndPanControl; any
-                    // other layout makes these casts throw.
-                    tempbord = (Border)tempcanv.Parent;
-                    tempzoom = (ZoomAndPan.ZoomAndPanControl)tempbord.Parent;
                     foreach (DesignerItem item in tempcanv.Children.OfType<DesignerItem>())
                     {
                         // Blocks are matched by reference, not by name or number.
@@ -99,6 +95,11 @@ namespace DalsaNex.Resources
                         {
                             vb.BorderBrush = Brushes.RosyBrown;
                             item.Content = vb;
+                            // A page whose tab was closed gets its tab back first, so its canvas
+                            // sits in a Border inside a ZoomAndPanControl again.
+                            MainWindowInstance.focusTabItem(tempcanv);
+                            tempbord = (Border)tempcanv.Parent;
+                            tempzoom = (ZoomAndPan.ZoomAndPanControl)tempbord.Parent;
                             foreach (Wpf.Controls.TabItem itemTab in MainWindowInstance.tabControl1.Items)
                             {
                                 // A tab matches when both its node and page numbers equal the

@@ -208,8 +208,8 @@ namespace DalsaNex.Resources
                                 if (blockResult != 1)
                                     returnVal = blockResult;
                             }
-                            else if ((item.itemType == "DataTagFlag") && (!TagNameCheck(item))) returnVal = 0;
-                            else if ((item.itemType == "AlarmTagFlag") && (!TagNameCheck(item))) returnVal = 0;
+                            else if ((item.itemType == "DataTagFlag") && (item.dt != null) && (!TagNameCheck(item))) returnVal = 0;
+                            else if ((item.itemType == "AlarmTagFlag") && (item.at != null) && (!TagNameCheck(item))) returnVal = 0;
                         }
                     }
                 }

@@ -100,7 +100,8 @@ namespace DalsaNex.Resources {
                     DesignerCanvas dc = ndman.Nodes[nd].NodePages[pg];
                     dc.SelectionService.ClearSelection();
                     dc.ForceGeometryUpdate();
-                    Border bc = (Border)dc.Parent;
+                    // A page whose tab was closed has no border, so it is printed in one of its own.
+                    Border bc = (Border)dc.Parent ?? new Border() { Child = dc };
                     bc.Margin = new Thickness(0, 0, 0, 0);
                     bc.ClipToBounds = true;
                     dc.Background.Opacity = 0;
@@ -115,7 +116,9 @@ namespace DalsaNex.Resources {
                     ZoomAndPanControl zp = (ZoomAndPanControl)bc.Parent;
                     // A visual can have only one parent, so the border must leave the zoom control
                     // before ScaleVisual adds it to the container.
-                    zp.Content = null;  //unlink visual
+                    if (zp != null) {
+                        zp.Content = null;  //unlink visual
+                    }
 
                     ContainerVisual sc = ScaleVisual(bc, selectedPrinter);
                     Transform origLayout = bc.LayoutTransform;
@@ -141,7 +144,13 @@ namespace DalsaNex.Resources {
                     // From here the on-screen state is restored: the original transform, the 200
                     // offset margin, an opaque canvas and the WhiteSmoke border.
                     bc.LayoutTransform = origLayout;
-                    zp.Content = bc;
+                    if (zp != null) {
+                        zp.Content = bc;
+                    }
+                    else {
+                        // The closed page leaves its print border, so a tab can take it again.
+                        bc.Child = null;
+                    }
                     bc.ClipToBounds = false;
                     bc.Margin = new Thickness(200, 200, 0, 0);
                     dc.Background.Opacity = 1;
