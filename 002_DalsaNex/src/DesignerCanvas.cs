@@ -352,7 +352,7 @@ namespace DalsaNex
                 SetZIndex(item, (int)saved.Element("zIndex"));
                 item.OffPageName = (string)saved.Element("OffPageName");
                 item.valType = (string)saved.Element("valType");
-                openTags(saved, item, manager, comp);
+                openTags(saved, item, manager, comp, newIDs);
                 opened.Add(item);
             }
             foreach (DesignerItem item in items.Values.Where(i => items.ContainsKey(i.ParentID)))
@@ -444,11 +444,12 @@ namespace DalsaNex
         }
 
         /// <summary>
-        /// Restores the tags (their Modbus addresses taken, as the tag dialogs expect) and the
-        /// parameter flag, and puts the item back in its off-page group: a tag that feeds other
-        /// pages through Offpageable, any other item by its OffPageName.
+        /// Restores the tags (their Modbus addresses taken, as the tag dialogs expect; a pasted tag
+        /// takes a free one, as a new tag does) and the parameter flag, and puts the item back in
+        /// its off-page group: a tag through Offpageable, set either way as the tag dialogs do,
+        /// any other item by its OffPageName.
         /// </summary>
-        private static void openTags(XElement saved, DesignerItem item, NodeManager manager, bool comp)
+        private static void openTags(XElement saved, DesignerItem item, NodeManager manager, bool comp, bool paste)
         {
             XElement tag = saved.Element("DataTag");
             if (tag != null)
@@ -456,6 +457,10 @@ namespace DalsaNex
                 item.dt = new DataTag("Bit", null);
                 openValues(tag, item.dt);
                 item.dt.TagBlock = item;
+                if (paste)
+                {
+                    item.dt.sourceAddress = (item.dt.valueType == "register" ? manager.MDBList.findnextavailableRegister() : manager.MDBList.findnextavailableCoil()).ToString();
+                }
                 (item.dt.valueType == "register" ? manager.MDBList.usedRegs : manager.MDBList.usedCoils)[Convert.ToInt16(item.dt.sourceAddress)] = item;
                 item.dt.thingsToInherit = saved.Element("thingsToInherit").Elements().ToDictionary(thing => (string)thing.Attribute("Key"), thing => thing.Value);
                 if (saved.Element("multiStates") != null)
@@ -472,6 +477,10 @@ namespace DalsaNex
                 item.at = new AlarmTag();
                 openValues(tag, item.at);
                 item.at.TagBlock = item;
+                if (paste)
+                {
+                    item.at.sourceAddress = manager.MDBList.findnextavailableCoil().ToString();
+                }
                 manager.MDBList.usedCoils[Convert.ToInt16(item.at.sourceAddress)] = item;
             }
             if (saved.Element("ParamFlag") != null)
@@ -483,13 +492,13 @@ namespace DalsaNex
 
             // The compare page keeps out of the open project's groups, which Offpageable joins.
             bool source = tag != null && (bool)tag.Element("Offpageable");
-            if (source && !comp && item.dt != null)
+            if (tag != null && !comp && item.dt != null)
             {
-                item.dt.Offpageable = true;
+                item.dt.Offpageable = source;
             }
-            else if (source && !comp)
+            else if (tag != null && !comp)
             {
-                item.at.Offpageable = true;
+                item.at.Offpageable = source;
             }
             else if (!string.IsNullOrEmpty(item.OffPageName))
             {

@@ -155,7 +155,7 @@ namespace DalsaNex.Resources
 
         /// <summary>
         /// Applies each ticked field to every descendant and removes each unticked one, then hands
-        /// the set to the inheritance manager.
+        /// the set to the inheritance manager, which copies the ticked ranges now; then closes.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -260,6 +260,8 @@ namespace DalsaNex.Resources
 
             // Descendants holds every register tag, including ones whose fields were just cleared.
             MainWindowInstance.thisNodeManager.inheritanceManager.addinheritance(Ancestor, Descendants);
+            MainWindowInstance.thisNodeManager.inheritanceManager.applyInheritance(Ancestor);
+            this.Close();
         }
     }
 }

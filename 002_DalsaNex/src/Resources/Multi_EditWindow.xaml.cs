@@ -54,6 +54,9 @@ namespace DalsaNex.Resources
                 // to the bound dictionary.
                 thisClone = Clone(gridValues);
                 
+                // KeyValuePair's Value has no setter, so its generated column would come read-only
+                // and never raise BeginningEdit; it is made editable for EditWindow to take over.
+                itemGRID.AutoGeneratingColumn += (s, a) => a.Column.IsReadOnly = a.PropertyName != "Value";
                 itemGRID.ItemsSource = gridValues;
                 itemGRID.IsReadOnly = false;
                 itemGRID.BeginningEdit += Grid_BeginningEdit;
@@ -152,15 +155,13 @@ namespace DalsaNex.Resources
 
                     foreach (DesignerItem i in ItemsToEdit)
                     {
-                        // The cast runs before the type check, so a non-block item whose Content
-                        // is not a VisualBlock throws here instead of returning false.
-                        checkBlock = (VisualBlock)i.Content;
                         if (i.itemType != "Block")
                         {
 
                             allOK = false;
                             break;
                         }
+                        checkBlock = (VisualBlock)i.Content;
                         if (thisType != checkBlock.Name)
                         {
                             allOK = false;

@@ -35,6 +35,12 @@ namespace DalsaNex.Resources
 
         private void dgrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
+            // The range rules and the live write are for the Value cell; the other generated
+            // columns commit as the grid edits them.
+            if ((string)e.Column.Header != "Value")
+            {
+                return;
+            }
             DataGridRow dgr = (DataGridRow)e.Row;
             BelviLia.Input thisInput = (BelviLia.Input)dgr.Item;
             // Alert the user if he changed the contents of the cell to an invalid value.
