@@ -188,8 +188,6 @@ namespace DalsaNex
 
         private void buttonOK_Click(object sender, EventArgs e)
         {
-            // Starts as false so that OK with no row selected still closes the dialog with false.
-            DialogResult = false;
             bool isSelectionMade = false;
             foreach (System.Windows.Controls.ListViewItem item in listViewFSCs.Items)
             {
@@ -197,7 +195,6 @@ namespace DalsaNex
                 // connection is closed.
                 if (item.IsSelected && (!isSelectionMade))
                 {
-                    DialogResult = true;
                     isSelectionMade = true;
                 }
                 else
@@ -205,6 +202,9 @@ namespace DalsaNex
                     ((MIRINIAConnection)item.Tag).Close();
                 }
             }
+            // Setting DialogResult closes the dialog, so it is set once, after the rows are
+            // walked. OK with no row selected closes the dialog with false.
+            DialogResult = isSelectionMade;
         }
 
         /// <summary>

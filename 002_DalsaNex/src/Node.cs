@@ -213,9 +213,9 @@ namespace DalsaNex
             string s_FileBlockwareVer = s1.Substring(16, 16);
             string s_FileBlockwareDes = s1.Substring(32, 32);
 
-            // A compare node writes its names into GlobalVariables, otherwise they go into
-            // CompareVariables. The version handling near the end uses the opposite pairing.
-            if (iscompareNode)
+            // A compare node writes its names into CompareVariables, otherwise they go into
+            // GlobalVariables, the same pairing as the version handling near the end.
+            if (!iscompareNode)
             {
                 GlobalVariables.BlockwareID = s_FileBlockwareID.Trim();
                 GlobalVariables.BlockwareVer = s_FileBlockwareVer.Trim();
@@ -327,6 +327,7 @@ namespace DalsaNex
             blockNum = new OutBuffer.BlockNumberList(templist);
 
             findConfigInfo();
+            NodeNumber = compNodeNumber;
 
             // Here the item set is rebuilt for the decoded blockware version and memory map. The
             // firmware number always lands in CompareVariables.FIRMWARE_MAJOR_VERSION in both

@@ -1715,7 +1715,8 @@ namespace DalsaNex
                     {
                         Node readinNode = new Node(true, config, blkname, blockseq, discRet, discRetV, anaRet, anaRetV, inputconnections,
                                                         modbusRegisters, modbusCoils, anaBroadcastList, discBroadcastList, remotea, remoted, sys, BelviLia.GlobalVariables.LoadedItemSet);
-                        addNode(readinNode);
+                        // A new read replaces a node already held under the same number.
+                        Nodes[readinNode.NodeNumber] = readinNode;
                     }
                 }
             }
@@ -2124,6 +2125,11 @@ namespace DalsaNex
 
         public void fwverFinder(MIRINIAConnection con)
         {
+            // No controller found, or several: readFirmVersion keeps the version already held.
+            if (con == null)
+            {
+                return;
+            }
             try
             {
                 // The connection is closed on both paths, so the caller must not reuse it after

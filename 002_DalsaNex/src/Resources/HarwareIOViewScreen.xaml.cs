@@ -26,6 +26,7 @@ namespace DalsaNex.Resources
         private MIRINIAConnection Conn;
         private Thread theThread;
         private bool continueReading = true;
+        private bool firstOpen = true;
 
         //constructor
         public HardIOViewScreen(NodeManager NMtoUse)
@@ -36,6 +37,7 @@ namespace DalsaNex.Resources
             phantoms.buildAllTags(NMtoUse);
 
             NodeSelectionCB.SelectionChanged += new SelectionChangedEventHandler(NodeSelectionCB_SelectionChanged);
+            this.IsVisibleChanged += new DependencyPropertyChangedEventHandler(HardIOViewScreen_IsVisibleChanged);
 
             MIRINIASelectForm form1 = new MIRINIASelectForm();
             if (form1.ShowDialogIfNeeded(true, false) == true)
@@ -57,6 +59,18 @@ namespace DalsaNex.Resources
             // Setting the index raises the selection handler, which aborts the thread just started
             // and opens the connection for node 0.
             NodeSelectionCB.SelectedIndex = 0;
+        }
+
+        /// <summary>
+        /// Shown again after a close, the window reconnects and polls the selected node again, as
+        /// a node change does.
+        /// </summary>
+        void HardIOViewScreen_IsVisibleChanged(object sender, DependencyPropertyChangedEventArgs e)
+        {
+            if (Visibility == Visibility.Visible && !firstOpen)
+            {
+                NodeSelectionCB_SelectionChanged(NodeSelectionCB, null);
+            }
         }
 
         private void NodeSelectionCB_SelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -347,6 +361,7 @@ namespace DalsaNex.Resources
                 // Closing only hides the window and cancels the close so it can be reshown from
                 // the menu; hardCloseWindow is the path that really closes it.
                 theThread.Abort();
+                firstOpen = false;
             }
             if (this.Conn != null && !this.Conn.isClosed)
             {

@@ -315,9 +315,7 @@ namespace DalsaNex.Resources
         public void writeReadFile()
         {
             NMtoUse.fwverFinder(NMtoUse.miriniaFinder());
-            // Nodes is indexed here by the combo box position, while the selection handler indexes
-            // by key; these agree only when node keys are 0, 1, 2 in order.
-            NMtoUse.Nodes[nodeCB.SelectedIndex].writeReadFile(NMtoUse.readFirmVersion);
+            NMtoUse.Nodes[(int)nodeCB.SelectedItem].writeReadFile(NMtoUse.readFirmVersion);
         }
 
 		// write readconfig button from hierarchy view
@@ -346,25 +344,25 @@ namespace DalsaNex.Resources
             ErrorChecker errorCheck = new ErrorChecker(NMtoUse.Nodes, NMtoUse.MDBList);
             // Examine data for the node is built first so the block storage check has it to
             // inspect.
-            NMtoUse.buildForExamine(NMtoUse.Nodes[nodeCB.SelectedIndex]);
-            NMtoUse.Nodes[nodeCB.SelectedIndex].checkBlockStorage(errorCheck, false, true);
+            NMtoUse.buildForExamine(NMtoUse.Nodes[(int)nodeCB.SelectedItem]);
+            NMtoUse.Nodes[(int)nodeCB.SelectedItem].checkBlockStorage(errorCheck, false, true);
             errorCheck.globalIDCheck(false, true);
             errorCheck.preWriteErrorCheckRead(false);
-            errorCheck.openCheck(NMtoUse.Nodes[nodeCB.SelectedIndex], null, true, false);
+            errorCheck.openCheck(NMtoUse.Nodes[(int)nodeCB.SelectedItem], null, true, false);
 
             if (errorCheck.CheckReport() == true)
-                NMtoUse.Nodes[nodeCB.SelectedIndex].exportSDData();
+                NMtoUse.Nodes[(int)nodeCB.SelectedItem].exportSDData();
         }
 
         // compare method for hierarchy view
         private void compareCurrButten_Click(object sender, RoutedEventArgs e)
         {
-            NMtoUse.Nodes[nodeCB.SelectedIndex].compareNode();
+            NMtoUse.Nodes[(int)nodeCB.SelectedItem].compareNode();
         }
 
         private void ParamButton_Click(object sender, RoutedEventArgs e)
         {
-            NMtoUse.Nodes[nodeCB.SelectedIndex].paramCopyNode();
+            NMtoUse.Nodes[(int)nodeCB.SelectedItem].paramCopyNode();
         }
 
         /// <summary>
