@@ -36,6 +36,13 @@ namespace DalsaNex
         static List<Input> CompInputList = new List<Input>();
 
         /// <summary>
+        /// Entry i is the place of LocalInputList[i] (CompInputList[i]) among all the inputs of its
+        /// block list, the order in which the input connections are stored.
+        /// </summary>
+        static List<int> LocalInputPositions = new List<int>();
+        static List<int> CompInputPositions = new List<int>();
+
+        /// <summary>
         /// This function copies the values of Analog and Discretes from one node to another node.
         /// This is essentially a peer compare but instead of exporting a text file, it imports the parameters(comparevalues) to the selected node.
         /// </summary>
@@ -47,8 +54,8 @@ namespace DalsaNex
             bool success = false;
             if (former.Nodes.Count > 0 && latter.Nodes.Count > 0)
             {
-                // Defaults used when an options dialog is cancelled: parameters are reported,
-                // inputs are not, and the report is written anyway.
+                // Defaults used when an options dialog is cancelled: inputs are reported,
+                // parameters are not, and the report is written anyway.
                 bool inp = false, par = true, all = false;
 
                 if(!ParameterCopy)
@@ -56,7 +63,11 @@ namespace DalsaNex
                     DalsaNex.Resources.CompareOptions compopt = new DalsaNex.Resources.CompareOptions();
                     bool? result = compopt.ShowDialog();
                     if (result == true)
+                    {
+                        // As in CompareFileandReadData, "Compare all" also reports the parameters.
                         all = compopt.all;
+                        inp = compopt.all;
+                    }
                 }
                 else
                 {
@@ -99,9 +110,14 @@ namespace DalsaNex
                         Node readnode = compnodeselect.SelectedNode;
 
                         OutBuffer.Buffer LocalBuff, CompBuff;
-                        // The local node is mapped with buildDataMap and the other with
-                        // buildCompDataMap, so each is resolved against its own config.
-                        former.buildDataMap(localnode, out LocalBuff);
+                        // A drawing's node is mapped from its pages, the local one with
+                        // buildDataMap and the other with buildCompDataMap, so each is resolved
+                        // against its own config. A read configuration (the edit window's) has
+                        // no pages and brings its own sections.
+                        if (localnode.NodePages != null)
+                            former.buildDataMap(localnode, out LocalBuff);
+                        else
+                            LocalBuff = localnode.findOwnBuffer(false);
                         latter.buildCompDataMap(readnode, out CompBuff);
 
                         // Both buffers must report clear-to-send. Otherwise nothing is written and
@@ -172,10 +188,9 @@ namespace DalsaNex
                                     Outputstr.Add(blockoutput);
                                 }
                                 // compareBlockSequence always adds a header line, so a count of 1
-                                // means no function mismatch. Input connections are compared only
-                                // then, because the shared input lists skip mismatched blocks and
-                                // their positions would no longer line up.
-                                if (BlockSequenceCompOuts.Count <= 1)
+                                // means no function mismatch. A compare then goes on to the inputs
+                                // of the blocks that match; an import needs every block to match.
+                                if (BlockSequenceCompOuts.Count <= 1 || !ParameterCopy)
                                 {
                                     List<string> ConnectionCompOuts = new List<string>();
                                     ConnectionCompOuts = compareInputConnection(LocalBuff, CompBuff, LocalBlocklist, CompBlocklist, localnode, ParameterCopy, inp, par);
@@ -418,6 +433,9 @@ namespace DalsaNex
             LocalInputList.Clear();
             CompInputtoBlockmap.Clear();
             CompInputList.Clear();
+            LocalInputPositions.Clear();
+            CompInputPositions.Clear();
+            int localPosition = 0, compPosition = 0;
 
             List<string> BlockOutput = new List<string>();
             BlockOutput.Add("Block                                                    File 1       File 2");
@@ -434,17 +452,23 @@ namespace DalsaNex
                 }
                 else
                 {
+                    int place = localPosition;
                     foreach (Input inp in localList[x].Inputs)
                     {
                         LocalInputtoBlockmap.Add(x);
                         LocalInputList.Add(inp);
+                        LocalInputPositions.Add(place++);
                     }
+                    place = compPosition;
                     foreach (Input inp in readBlockList[x].Inputs)
                     {
                         CompInputtoBlockmap.Add(x);
                         CompInputList.Add(inp);
+                        CompInputPositions.Add(place++);
                     }
                 }
+                localPosition += localList[x].Inputs.Count;
+                compPosition += readBlockList[x].Inputs.Count;
             }
             return BlockOutput;
         }
@@ -584,6 +608,10 @@ namespace DalsaNex
 
             InValues.convertArrayIndexPairs(LocalInputConnections, out LocalInputMapping);
             InValues.convertArrayIndexPairs(CompInputConnections, out CompInputMapping);
+            // Only the inputs of blocks whose functions match are compared, each with its own
+            // counterpart, whatever blocks before it differ.
+            LocalInputMapping = LocalInputPositions.Select(p => LocalInputMapping[p]).ToList();
+            CompInputMapping = CompInputPositions.Select(p => CompInputMapping[p]).ToList();
 
             //////////////////////////////////////////////
 
@@ -738,11 +766,11 @@ namespace DalsaNex
                                             string type = array[0].Substring(1, array[0].Length - 1);
                                             string value = array[1].Substring(1, array[1].Length - 1);
                                             string instance = null;
-                                            // For declaration sources (types 1 and 3) the slot
-                                            // passed is inputNumber - 1. For the value types (2,
-                                            // 4, 5, 6) it is inputNumber itself, together with the
-                                            // value text.
-                                            basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber - 1, Convert.ToInt16(type), Convert.ToInt16(value), instance);
+                                            // Every type passes the 1-based inputNumber: declaration
+                                            // sources (types 1 and 3) with the source block and
+                                            // output, the value types (2, 4, 5, 6) with the value
+                                            // text.
+                                            basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, Convert.ToInt16(type), Convert.ToInt16(value), instance);
                                             break;
                                         case 2:
                                             basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, 0, 0, CompIn);
@@ -752,7 +780,7 @@ namespace DalsaNex
                                             string type1 = array1[0].Substring(1, array1[0].Length - 1);
                                             string value1 = array1[1].Substring(1, array1[1].Length - 1);
                                             string instance1 = null;
-                                            basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber - 1, Convert.ToInt16(type1), Convert.ToInt16(value1), instance1);
+                                            basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, Convert.ToInt16(type1), Convert.ToInt16(value1), instance1);
                                             break;
                                         case 4:
                                             basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, 0, 0, CompIn);
@@ -803,7 +831,7 @@ namespace DalsaNex
                                                 string type = array[0].Substring(1, array[0].Length - 1);
                                                 string value = array[1].Substring(1, array[1].Length - 1);
                                                 string instance = null;
-                                                basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber - 1, Convert.ToInt16(type), Convert.ToInt16(value), instance);
+                                                basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, Convert.ToInt16(type), Convert.ToInt16(value), instance);
                                                 break;
                                             case 2:
                                                 basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, 0, 0, CompIn);
@@ -813,7 +841,7 @@ namespace DalsaNex
                                                 string type1 = array1[0].Substring(1, array1[0].Length - 1);
                                                 string value1 = array1[1].Substring(1, array1[1].Length - 1);
                                                 string instance1 = null;
-                                                basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber - 1, Convert.ToInt16(type1), Convert.ToInt16(value1), instance1);
+                                                basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, Convert.ToInt16(type1), Convert.ToInt16(value1), instance1);
                                                 break;
                                             case 4:
                                                 basic.thisNodeManager.importParameter(LocalNode.NodeNumber, LocalInputtoBlockmap[x], LocalInputList[x].inputNumber, 0, 0, CompIn);

@@ -9,7 +9,6 @@ using System.Windows.Markup;
 using System.Windows.Media;
 using System.Xml.Linq;
 using BelviLia;
-using DalsaNex.Resources;
 
 namespace DalsaNex
 {
@@ -306,13 +305,16 @@ namespace DalsaNex
 
         /// <summary>
         /// Open for a page of a file being compared: its blocks come from the compared item set, its
-        /// off-page groups go to the compare node manager, and its lines are not routed, as the page
-        /// is never shown.
+        /// tags and off-page groups go to the compare node manager that opens it, and its lines are
+        /// not routed, as the page is never shown.
         /// </summary>
-        public void OpenComp(XElement root)
+        public void OpenComp(XElement root, NodeManager manager)
         {
+            compareManager = manager;
             open(root, true);
         }
+
+        private NodeManager compareManager;
 
         private void open(XElement root, bool comp)
         {
@@ -334,7 +336,7 @@ namespace DalsaNex
         internal List<ISelectable> openItems(XElement root, bool comp, bool newIDs)
         {
             basic_settup bas = basic_settup.Instance;
-            NodeManager manager = comp ? bas.compareNodeManager ?? MIRINIAEditPage.Instance.compareNodeManager : bas.thisNodeManager;
+            NodeManager manager = comp ? compareManager : bas.thisNodeManager;
             MIRINIAItemDef set = comp ? CompareVariables.LoadedItemSet : GlobalVariables.LoadedItemSet;
             List<ISelectable> opened = new List<ISelectable>();
             Dictionary<Guid, DesignerItem> items = new Dictionary<Guid, DesignerItem>();

@@ -1117,9 +1117,9 @@ namespace DalsaNex
                 if (root.Element("GlobalID") != null)
                 {
                     string gident = root.Element("GlobalID").Value;
-                    // The compare side stores the ID as Int16, while the project side uses UInt16.
-                    // An ID above 32767 throws here.
-                    BelviLia.CompareVariables.oldglobalID = Convert.ToInt16(gident);
+                    // The ID is saved as an unsigned CRC16, so it is read as UInt16, as the main
+                    // open does.
+                    BelviLia.CompareVariables.oldglobalID = Convert.ToUInt16(gident);
                 }
                 IEnumerable<XElement> nodeNums = root.Elements("Nodes").Elements("Node");
                 foreach (XElement node in nodeNums)
@@ -1142,7 +1142,7 @@ namespace DalsaNex
                     foreach (XElement canvasEx in canvasElements)
                     {
                         DesignerCanvas fake = new DesignerCanvas();
-                        fake.OpenComp(canvasEx);
+                        fake.OpenComp(canvasEx, this);
                         addCompCanvas(fake);
                     }
                 }
@@ -1155,7 +1155,7 @@ namespace DalsaNex
                         newNodePageValue = nnp.nodeNum;
                     }
                     DesignerCanvas fake = new DesignerCanvas();
-                    fake.OpenComp(root);
+                    fake.OpenComp(root, this);
                     fake.Node = newNodePageValue;
                     fake.Page = 1;
                     foreach (DesignerItem pageItem in fake.Children.OfType<DesignerItem>())
@@ -2229,7 +2229,10 @@ namespace DalsaNex
             byte[] currname = System.Text.Encoding.ASCII.GetBytes(getBlockwareName());
             ErrorChecker checkerFake = new ErrorChecker(Nodes, MDBList);
             offpageconnectors.resolveOffpageConnections(ExistingCanvas, true, checkerFake);
-            buff = currentNode.findOwnBuffer(true);
+            // The build sets GlobalVariables.newglobalID, which Save writes for the open drawing.
+            ushort globalID = BelviLia.GlobalVariables.newglobalID;
+            buff = new Buffer(Nodes, currentNode, currname, blockbox);
+            BelviLia.GlobalVariables.newglobalID = globalID;
             currentNode.checkBlockStorage(checkerFake, true, true);
             checkerFake.globalIDCheck(true, true);
         }
