@@ -28,9 +28,8 @@ namespace DalsaNex.Resources
         {
             if (newValTB.Text != null)
             {
-                // Assumes the edit began from a click on a TextBlock; any other source makes this
-                // cast throw.
-                TextBlock tb = (TextBlock)key.EditingEventArgs.OriginalSource;
+                // The edited cell's TextBlock, however the edit began (click, F2 or typing).
+                TextBlock tb = (TextBlock)key.Column.GetCellContent(key.Row);
                 tb.Text = newValTB.Text;
                 // Row items are expected to be KeyValuePair<string,string>, so the key is looked
                 // up from the row's item.

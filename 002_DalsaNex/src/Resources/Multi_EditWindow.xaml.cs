@@ -27,10 +27,10 @@ namespace DalsaNex.Resources
         /// </summary>
         static Dictionary<string, string> gridValues;
         bool newChange;
+        bool allOK;
         /// <summary>
         /// Gathers every selected item on every page of every node, and builds the grid only if
-        /// they are all the same kind. Otherwise the grid stays empty, yet OK still runs
-        /// Button_Click on the mixed list.
+        /// they are all the same kind. Otherwise the grid stays empty and OK writes nothing back.
         /// </summary>
         public Multi_EditWindow()
         {
@@ -43,7 +43,7 @@ namespace DalsaNex.Resources
 
             buildItemList();
             // checkItemList reads ItemsToEdit[0], so an empty selection throws here.
-            bool allOK = checkItemList();
+            allOK = checkItemList();
 
             if(allOK)
             {
@@ -391,6 +391,10 @@ namespace DalsaNex.Resources
         {
             VisualBlock thisBlock;
             List<string> clone, checkList;
+            if (!allOK)
+            {
+                return;
+            }
 
             // ItemsToEdit[0] decides the branch, as in buildGrid. The keys read from thisClone
             // must match the headers that buildGrid added for that branch, or the lookup throws
