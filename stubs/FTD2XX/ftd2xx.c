@@ -89,6 +89,28 @@ static uint8_t *bitByte(struct dev *d, int c)
     return c >= 2024 && c < 2536 ? d->sect[6] + (c - 2024) / 8 : c >= 3048 && c < 3560 ? d->sect[9] + (c - 3048) / 8 : 0;
 }
 
+/* A live write keeps the written section's CRC in the config info current, as the download checks
+   it: CRC-16 (reflected, 0xA001, from 0xFFFF) over the section's size, low byte first in memory
+   map 3's word (AnalogRetentiveCRC 5, AnalogRetentiveVolatileCRC 6, DiscreteRetentiveCRC 7,
+   DiscreteRetentiveVolatileCRC 8). */
+static void keepCrc(struct dev *d, const uint8_t *p)
+{
+    static const int s[4] = { 5, 8, 6, 9 }, len[4] = { 480, 240, 64, 64 };
+    for (int i = 0; i < 4; i++)
+        if (p >= d->sect[s[i]] && p < d->sect[s[i]] + len[i])
+        {
+            uint16_t c = 0xFFFF;
+            for (int j = 0; j < len[i]; j++)
+            {
+                c ^= d->sect[s[i]][j];
+                for (int k = 0; k < 8; k++)
+                    c = c & 1 ? (uint16_t)(c >> 1 ^ 0xA001) : (uint16_t)(c >> 1);
+            }
+            d->sect[0][10 + 2 * i] = (uint8_t)c;
+            d->sect[0][11 + 2 * i] = (uint8_t)(c >> 8);
+        }
+}
+
 static int reply(struct dev *d, uint8_t *r, int n)
 {
     static const char hex[] = "0123456789ABCDEF";
@@ -140,11 +162,15 @@ static int answer(struct dev *d, uint8_t *b, int n)
             p[1] = (uint8_t)(c >> 8);
             if (a < 1576)
                 p[2] = p[3] = c & 0x8000 ? 0xFF : 0;
+            keepCrc(d, p);
         }
         else if (fc == 6 || fc == 0x4E)
             d->reg[a] = (uint16_t)c;
         else if ((p = bitByte(d, a)))
+        {
             *p = (uint8_t)(b[4] == 0xFF ? *p | 1 << a % 8 : *p & ~(1 << a % 8));
+            keepCrc(d, p);
+        }
         else
             d->coil[a] = b[4] == 0xFF;
         memcpy(r, b, k = 6);
