@@ -670,7 +670,7 @@ namespace DalsaNex
             Open();
         }
 
-        public string readFirmVersion = "";
+        public string readFirmVersion = null;
 
         public static class FileChecker
         {

@@ -99,15 +99,11 @@ namespace DalsaNex.Resources
             }
             else
             {
-                //if wasnt open in the first place, open new fscconnection
+                //if wasnt open in the first place, open new fscconnection (the picker's comes open)
                 MIRINIASelectForm form1 = new MIRINIASelectForm();
                 if (form1.ShowDialogIfNeeded(true, false) == true)
                 {
                     this.Conn = form1.SelectedConnection;
-                }
-                if (this.Conn != null)
-                {
-                    this.Conn.open();
                 }
             }
 

@@ -182,14 +182,15 @@ namespace DalsaNex.Resources
         /// </summary>
         public void postOpenVisualChanges()
         {
-            // The list is replaced rather than cleared so the combo box sees a new ItemsSource;
-            // setting SelectedIndex to 0 then raises the node change handler, which fills the
-            // block grid.
+            // The selection is cleared and the list replaced, so setting SelectedIndex to 0 raises
+            // the node change handler, which fills the block grid, even when a new read of the
+            // node shown keeps the same node numbers.
             nodenums = new List<int>();
             foreach (int x in NMtoUse.Nodes.Keys)
             {
                 nodenums.Add(x);
             }
+            nodeCB.SelectedIndex = -1;
             nodeCB.ItemsSource = nodenums;
             nodeCB.SelectedIndex = 0;
             string temp = "";
