@@ -77,38 +77,49 @@ static int slot(int fc, int send)
    value i, four bytes low first; a write sets the whole value, sign-extended. Register 1640+j
    (1704+j) holds bytes 2j (low) and 2j+1 of the discrete retentive (retentive-volatile) bits, and
    coil 2024+i (3048+i) is bit i of them. The sections have the sizes of the item definitions
-   (120 and 60 analog values, 512 bits each); 0 for any other register or coil. */
+   (120 and 60 analog values, 512 bits each); 0 for any other register or coil. Entry i's CRC is
+   memory map 3's config info word 5+i (AnalogRetentiveCRC, AnalogRetentiveVolatileCRC,
+   DiscreteRetentiveCRC, DiscreteRetentiveVolatileCRC). */
+static const struct { int sect, reg, step, coil, size; } param[4] = {
+    { 5, 1256, 4, 0, 480 }, { 8, 1512, 4, 0, 240 }, { 6, 1640, 2, 2024, 64 }, { 9, 1704, 2, 3048, 64 }
+};
+
 static uint8_t *word(struct dev *d, int a)
 {
-    return a >= 1256 && a < 1376 ? d->sect[5] + 4 * (a - 1256) : a >= 1512 && a < 1572 ? d->sect[8] + 4 * (a - 1512)
-        : a >= 1640 && a < 1672 ? d->sect[6] + 2 * (a - 1640) : a >= 1704 && a < 1736 ? d->sect[9] + 2 * (a - 1704) : 0;
+    for (int i = 0; i < 4; i++)
+        if (a >= param[i].reg && a < param[i].reg + param[i].size / param[i].step)
+            return d->sect[param[i].sect] + param[i].step * (a - param[i].reg);
+    return 0;
 }
 
 static uint8_t *bitByte(struct dev *d, int c)
 {
-    return c >= 2024 && c < 2536 ? d->sect[6] + (c - 2024) / 8 : c >= 3048 && c < 3560 ? d->sect[9] + (c - 3048) / 8 : 0;
+    for (int i = 0; i < 4; i++)
+        if (param[i].coil && c >= param[i].coil && c < param[i].coil + 8 * param[i].size)
+            return d->sect[param[i].sect] + (c - param[i].coil) / 8;
+    return 0;
 }
 
 /* A live write keeps the written section's CRC in the config info current, as the download checks
-   it: CRC-16 (reflected, 0xA001, from 0xFFFF) over the section's size, low byte first in memory
-   map 3's word (AnalogRetentiveCRC 5, AnalogRetentiveVolatileCRC 6, DiscreteRetentiveCRC 7,
-   DiscreteRetentiveVolatileCRC 8). */
+   it: CRC-16 (reflected, 0xA001, from 0xFFFF) over the section's size, low byte first. */
 static void keepCrc(struct dev *d, const uint8_t *p)
 {
-    static const int s[4] = { 5, 8, 6, 9 }, len[4] = { 480, 240, 64, 64 };
     for (int i = 0; i < 4; i++)
-        if (p >= d->sect[s[i]] && p < d->sect[s[i]] + len[i])
+    {
+        const uint8_t *b = d->sect[param[i].sect];
+        if (p >= b && p < b + param[i].size)
         {
             uint16_t c = 0xFFFF;
-            for (int j = 0; j < len[i]; j++)
+            for (int j = 0; j < param[i].size; j++)
             {
-                c ^= d->sect[s[i]][j];
+                c ^= b[j];
                 for (int k = 0; k < 8; k++)
                     c = c & 1 ? (uint16_t)(c >> 1 ^ 0xA001) : (uint16_t)(c >> 1);
             }
             d->sect[0][10 + 2 * i] = (uint8_t)c;
             d->sect[0][11 + 2 * i] = (uint8_t)(c >> 8);
         }
+    }
 }
 
 static int reply(struct dev *d, uint8_t *r, int n)
