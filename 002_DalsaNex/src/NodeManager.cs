@@ -1438,6 +1438,7 @@ namespace DalsaNex
 
         public void importParameter(int NodeNumber, int inBlockNumber, int initemNumber, int outBlockNumber, int outOutputNumber, string newvalue)
         {
+            BelviLia.GlobalVariables.ChangesMade = true;
             foreach (int pageNums in Nodes[NodeNumber].NodePages.Keys)
             {
                 DesignerCanvas page = Nodes[NodeNumber].NodePages[pageNums];

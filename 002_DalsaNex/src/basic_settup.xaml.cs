@@ -436,6 +436,7 @@ namespace DalsaNex
             // The canvas is added to the manager before its page number is read below, so the
             // header shows the page number the manager holds after adding.
             thisNodeManager.addCanvas(designerCanvas);
+            GlobalVariables.ChangesMade = true;
             displayPage.Child = designerCanvas;             
 
             // added to ZoomAndPanControl - .Content - do this with a fixed tab filled screen

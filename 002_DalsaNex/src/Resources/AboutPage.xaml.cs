@@ -108,6 +108,7 @@ namespace DalsaNex.Resources
                 // checks. A rejected Blockware field keeps its old value, and the dialog stays
                 // open.
                 bool problemswithEntries = false;
+                GlobalVariables.ChangesMade = true;
                 GlobalVariables.JobNumber = jobNumtxt.Text;
                 GlobalVariables.JobName = jobNametxt.Text;
                 GlobalVariables.CustomerName = customerNametxt.Text;

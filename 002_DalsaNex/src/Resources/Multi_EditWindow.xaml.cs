@@ -395,6 +395,7 @@ namespace DalsaNex.Resources
             {
                 return;
             }
+            BelviLia.GlobalVariables.ChangesMade = true;
 
             // ItemsToEdit[0] decides the branch, as in buildGrid. The keys read from thisClone
             // must match the headers that buildGrid added for that branch, or the lookup throws

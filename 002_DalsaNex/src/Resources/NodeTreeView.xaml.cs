@@ -190,6 +190,7 @@ namespace DalsaNex.Resources
 
                     OurNodes.deleteNode(thisNode);
                 }
+                BelviLia.GlobalVariables.ChangesMade = true;
 
 
 
