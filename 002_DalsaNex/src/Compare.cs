@@ -15,7 +15,7 @@ namespace DalsaNex
 {
 	/// <summary>
 	/// Compares the function blocks of two nodes, and can also copy input connections and
-	/// parameters from one node into the other. The four static lists below are shared state
+	/// parameters from one node into the other. The six static lists below are shared state
 	/// between compareBlockSequence and compareInputConnection, so those two must run in that order
 	/// on the same pair of block lists.
 	/// </summary>
@@ -351,7 +351,9 @@ namespace DalsaNex
                                     }
                                     // As in Compare2files, a count of 1 means the header line
                                     // only, so the block functions match position for position.
-                                    if (BlockSequenceCompOuts.Count <= 1)
+                                    // A compare goes on to the inputs of the blocks that match; a
+                                    // parameter copy needs every block to match.
+                                    if (BlockSequenceCompOuts.Count <= 1 || !ParamCopy)
                                     {
                                         List<string> ConnectionCompOuts = new List<string>();
 

@@ -308,9 +308,6 @@ namespace DalsaNex.OutBuffer
             ushort hardwareVersio   = (ushort)CompareVariables.COMPATIBLE_HARDWARE_VERSIONS[0];
             ushort memMapVer        = (ushort)CompareVariables.MEMORY_MAP_VERSION;
             ushort netNum           = (ushort)CompareVariables.PRODUCT_CODE;
-            ushort nodes            = 0;
-            ushort globalnumber     = (ushort)CompareVariables.newglobalID;            
-            ushort thisnode         = 0;
             int crcPos              = 0;
             for (int i = 0; i < format.Length; i++)
             {
@@ -352,16 +349,10 @@ namespace DalsaNex.OutBuffer
                             ConfigInfobuff[i * 2 + 1]                            = (byte)(netNum >> 8);
                             break;
                         case "ConfigNumberOfNodes":
-                            ConfigInfobuff[i * 2]                                = (byte)(nodes & 0x00FF);
-                            ConfigInfobuff[i * 2 + 1]                            = (byte)(nodes >> 8);
-                            break;
                         case "ConfigNodeNumber":
-                            ConfigInfobuff[i * 2]                                = (byte)(thisnode & 0x00FF);
-                            ConfigInfobuff[i * 2 + 1]                            = (byte)(thisnode >> 8);
-                            break;
                         case "ConfigGlobalID":
-                            ConfigInfobuff[i * 2]                                = (byte)(globalnumber & 0x00FF);
-                            ConfigInfobuff[i * 2 + 1]                            = (byte)(globalnumber >> 8);
+                            // The configuration's own node count, node number and global ID stay
+                            // as they were read.
                             break;
                         case "NameCRC":
                             NameCRC                                              = crcObject.CRCrev16(BlockNamebuff);

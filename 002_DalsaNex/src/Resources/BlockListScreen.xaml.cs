@@ -95,9 +95,13 @@ namespace DalsaNex.Resources
                         {
                             vb.BorderBrush = Brushes.RosyBrown;
                             item.Content = vb;
-                            // A page whose tab was closed gets its tab back first, so its canvas
-                            // sits in a Border inside a ZoomAndPanControl again.
-                            MainWindowInstance.focusTabItem(tempcanv);
+                            // A page whose tab was closed (its canvas has no parent) gets its
+                            // tab back first, so its canvas sits in a Border inside a
+                            // ZoomAndPanControl again.
+                            if (tempcanv.Parent == null)
+                            {
+                                MainWindowInstance.focusTabItem(tempcanv);
+                            }
                             tempbord = (Border)tempcanv.Parent;
                             tempzoom = (ZoomAndPan.ZoomAndPanControl)tempbord.Parent;
                             foreach (Wpf.Controls.TabItem itemTab in MainWindowInstance.tabControl1.Items)

@@ -100,8 +100,9 @@ namespace DalsaNex.Resources {
                     DesignerCanvas dc = ndman.Nodes[nd].NodePages[pg];
                     dc.SelectionService.ClearSelection();
                     dc.ForceGeometryUpdate();
-                    // A page whose tab was closed has no border, so it is printed in one of its own.
-                    Border bc = (Border)dc.Parent ?? new Border() { Child = dc };
+                    // A page whose tab was closed has no border, so it is printed in one of its own,
+                    // framed as addTab frames an open page.
+                    Border bc = (Border)dc.Parent ?? new Border() { Child = dc, BorderThickness = new Thickness(5), BorderBrush = new SolidColorBrush(Colors.Black) };
                     bc.Margin = new Thickness(0, 0, 0, 0);
                     bc.ClipToBounds = true;
                     dc.Background.Opacity = 0;
