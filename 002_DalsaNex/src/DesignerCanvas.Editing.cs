@@ -252,12 +252,16 @@ namespace DalsaNex
         }
 
         /// <summary>
-        /// The copies come one grid step aside, selected, their blocks with new numbers.
+        /// The copies come one grid step aside, selected, their blocks with new numbers, and a tag
+        /// that copies from another linked to the tag of that name that was there before, the last
+        /// one as Open takes it.
         /// </summary>
         private void paste()
         {
             SelectionService.ClearSelection();
             XElement copied = XElement.Parse((string)Clipboard.GetData(clipboardFormat));
+            NodeManager manager = basic_settup.Instance.thisNodeManager;
+            List<DataTag> tags = new OutBuffer.DataTagList(manager).dTList;
             // The copies are placed aside before opening, so their lines are routed once, there.
             foreach (XElement place in copied.Elements("DesignerItems").Elements("DesignerItem").SelectMany(saved => new[] { saved.Element("Left"), saved.Element("Top") }))
             {
@@ -275,6 +279,17 @@ namespace DalsaNex
                     else if (item.Content is TitleBlock)
                     {
                         ((TitleBlock)item.Content).restoreNodePage();
+                    }
+                    else if (item.dt != null)
+                    {
+                        foreach (string name in item.dt.thingsToInherit.Values.Distinct())
+                        {
+                            DataTag ancestor = tags.LastOrDefault(tag => tag.Name == name);
+                            if (ancestor != null)
+                            {
+                                manager.inheritanceManager.addinheritance(ancestor, item.dt);
+                            }
+                        }
                     }
                 }
                 SelectionService.AddToSelection(pasted);

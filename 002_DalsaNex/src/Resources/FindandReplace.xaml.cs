@@ -744,10 +744,16 @@ namespace DalsaNex.Resources
                 findAndReplace(thisitem);
             }
 
+            // A tag is listed here too by its off-page name, and was replaced from its own grid;
+            // only real off-page connectors are renamed from this one, so each item is replaced
+            // once.
             foreach (Object o in offGrid.Items)
             {
                 DesignerItem thisitem = (DesignerItem)o;
-                findAndReplace(thisitem);
+                if (thisitem.itemType == "OffpageConnector")
+                {
+                    findAndReplace(thisitem);
+                }
             }
             // The result lists are cleared after Replace All, but the grids keep their old
             // ItemsSource until the next Find.

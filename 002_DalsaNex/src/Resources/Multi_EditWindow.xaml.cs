@@ -422,6 +422,7 @@ namespace DalsaNex.Resources
 
                             
                         }
+                        thisBlock.changeTextBlock();
                     }
 
                     break;

@@ -28,6 +28,9 @@ namespace DalsaNex.Resources
             // Edits go to a clone so cancelling leaves the block's inputs untouched until OK or a
             // live write.
             temp = thisBlock.CloneInputs();
+            // Only the value is edited here, the one field the range rules check and Save keeps;
+            // the other generated columns are read-only.
+            dgrid.AutoGeneratingColumn += (s, a) => a.Column.IsReadOnly = a.PropertyName != "Value";
             dgrid.ItemsSource = temp;
             blockNumtxtBox.Text = thisBlock.blockNumber.ToString();
             dgrid.CellEditEnding += new EventHandler<DataGridCellEditEndingEventArgs>(dgrid_CellEditEnding);
@@ -35,12 +38,6 @@ namespace DalsaNex.Resources
 
         private void dgrid_CellEditEnding(object sender, DataGridCellEditEndingEventArgs e)
         {
-            // The range rules and the live write are for the Value cell; the other generated
-            // columns commit as the grid edits them.
-            if ((string)e.Column.Header != "Value")
-            {
-                return;
-            }
             DataGridRow dgr = (DataGridRow)e.Row;
             BelviLia.Input thisInput = (BelviLia.Input)dgr.Item;
             // Alert the user if he changed the contents of the cell to an invalid value.
