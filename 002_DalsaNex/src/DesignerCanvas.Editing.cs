@@ -252,9 +252,9 @@ namespace DalsaNex
         }
 
         /// <summary>
-        /// The copies come one grid step aside, selected, their blocks with new numbers, and a tag
-        /// that copies from another linked to the tag of that name that was there before, the last
-        /// one as Open takes it.
+        /// The copies come one grid step aside, selected, their blocks with new numbers. A copied tag
+        /// that copies from another is linked to the tag of that name that was there before the
+        /// paste (the last one, as Open takes it).
         /// </summary>
         private void paste()
         {
