@@ -253,8 +253,8 @@ namespace DalsaNex
 
         /// <summary>
         /// The copies come one grid step aside, selected, their blocks with new numbers. A copied tag
-        /// that copies from another is linked to the tag of that name that was there before the
-        /// paste (the last one, as Open takes it).
+        /// that copies from another is linked to the ancestor of that name the manager already
+        /// links, else to the last tag of that name from before the paste, as Open takes it.
         /// </summary>
         private void paste()
         {
@@ -284,7 +284,7 @@ namespace DalsaNex
                     {
                         foreach (string name in item.dt.thingsToInherit.Values.Distinct())
                         {
-                            DataTag ancestor = tags.LastOrDefault(tag => tag.Name == name);
+                            DataTag ancestor = manager.inheritanceManager.getLinkedList().Keys.LastOrDefault(key => key.Name == name) ?? tags.LastOrDefault(tag => tag.Name == name);
                             if (ancestor != null)
                             {
                                 manager.inheritanceManager.addinheritance(ancestor, item.dt);

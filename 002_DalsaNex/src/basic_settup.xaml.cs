@@ -541,8 +541,8 @@ namespace DalsaNex
     
         /// <summary>
         /// Each path that goes ahead clears the manager, resets file name and dates and opens one
-        /// empty tab; Cancel and a failed blockware selection keep ChangesMade true so the project
-        /// stays marked as unsaved.
+        /// empty tab, then clears ChangesMade, which adding the tab sets; Cancel and a failed
+        /// blockware selection keep ChangesMade true so the project stays marked as unsaved.
         /// </summary>
         private void newButton_Click(object sender, RoutedEventArgs e)
         {
@@ -563,7 +563,6 @@ namespace DalsaNex
                     if (success)
                     {
                         thisNodeManager.cleanupNodeManager(); // New so reset the current node manager for new project
-                        GlobalVariables.ChangesMade = false; // changes saved form prev manager now "new" node manager
                         GlobalVariables.FileName = null;
                         // The made and revised dates both start as today's short date string for
                         // the new project.
@@ -571,6 +570,7 @@ namespace DalsaNex
                         GlobalVariables.RevisedOnDate = GlobalVariables.MadeOnDate;
                         changeTitleBar();
                         tabControl1.AddTabItem();
+                        GlobalVariables.ChangesMade = false; // changes saved form prev manager now "new" node manager
 
                     }
                     else
@@ -583,12 +583,12 @@ namespace DalsaNex
                     // no save changes then create new project
                     thisNodeManager.openBlockwareVersion();
                     thisNodeManager.cleanupNodeManager();
-                    GlobalVariables.ChangesMade = false; // changes saved form prev manager now "new" node manager
                     GlobalVariables.FileName = null;
                     GlobalVariables.MadeOnDate = DateTime.Now.Date.ToShortDateString();
                     GlobalVariables.RevisedOnDate = GlobalVariables.MadeOnDate;
                     changeTitleBar();
                     tabControl1.AddTabItem();
+                    GlobalVariables.ChangesMade = false; // changes saved form prev manager now "new" node manager
 
                 }
                 else if (result == MessageBoxResult.Cancel)
@@ -609,6 +609,7 @@ namespace DalsaNex
                     GlobalVariables.RevisedOnDate = GlobalVariables.MadeOnDate;
                     changeTitleBar();
                     tabControl1.AddTabItem();
+                    GlobalVariables.ChangesMade = false;
                 }
                 else
                 {
