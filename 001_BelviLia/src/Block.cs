@@ -54,8 +54,8 @@ namespace BelviLia
 		}
 
         /// <summary>
-        /// MemberwiseClone shares every reference field. Only Inputs is rebuilt with cloned inputs,
-        /// so Outputs, InputNames and OutputNames stay shared with the original.
+        /// MemberwiseClone shares every reference field. Inputs is rebuilt with cloned inputs,
+        /// and Outputs, InputNames and OutputNames get new lists holding the same items.
         /// </summary>
         public override object Clone()
         {
@@ -68,6 +68,9 @@ namespace BelviLia
             {
                 other.Inputs.Add((Input)item.Clone());
             }
+            other.Outputs = new List<Output>(this.Outputs);
+            other.InputNames = new List<string>(this.InputNames);
+            other.OutputNames = new List<string>(this.OutputNames);
             return other;
         }
 
