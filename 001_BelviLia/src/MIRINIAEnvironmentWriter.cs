@@ -203,6 +203,7 @@ namespace BelviLia
             // The local copy of the read environment is updated with the values about to be
             // written.
             env.PutItems(goodWrite, MIRINIAOp.NullProgressCallback);
+            List<MIRINIAItem> fullWrite = new List<MIRINIAItem>(goodWrite);
             readbackException = null;
             failedWrites = new List<string>();
             writeException = null;
@@ -220,9 +221,9 @@ namespace BelviLia
                 List<MIRINIAItem> remainingWrite = new List<MIRINIAItem>();
                 foreach (string name in failedWrites)
                 {
-                    // def.GetItem returns the definition's item, not the edited one. A second-pass
-                    // success therefore means the readback equals that item.
-                    MIRINIAItem transitem = def.GetItem(name);
+                    // The edited item is taken from Environment, so a second-pass success means
+                    // the readback equals the edited value.
+                    MIRINIAItem transitem = this.Environment.GetItem(name);
                     remainingWrite.Add(transitem);
                 }
                 WriteWithReadback(remainingWrite, out readbackException, out remainingFailedWrites);
@@ -291,7 +292,7 @@ namespace BelviLia
                             goodWrite = new List<MIRINIAItem>();
                             foreach (string name in remainingFailedWrites)
                             {
-                                MIRINIAItem item = def.GetItem(name);
+                                MIRINIAItem item = this.Environment.GetItem(name);
                                 goodWrite.Add(item);
                             }
                         }
@@ -308,24 +309,26 @@ namespace BelviLia
                 }
             } while (retry);
             // Items that failed the first readback are left out of the undo. Everything else in
-            // the last goodWrite list is restored from realEnvironment.
+            // the full write list is restored from realEnvironment.
             List<string> revertWriteNames = new List<string>();
-            foreach (MIRINIAItem item in goodWrite)
+            foreach (MIRINIAItem item in fullWrite)
             {
                 if (failedWrites.IndexOf(item.Name) == -1)
                 {
                     revertWriteNames.Add(item.Name);
                 }
             }
-            // revertWriteNames is reused as the out list, so each retry restores only the items
-            // whose restore failed last time. An exception empties that list for the next pass.
+            // revertWriteNames takes the restores that failed, so each retry restores only the items
+            // whose restore failed last time. After an exception the same list is tried again.
             while (manualRevert)
             {
                 manualRevert = false;
                 goodWrite.Clear();
                 goodWrite.AddRange(realEnvironment.GetItems(revertWriteNames, MIRINIAOp.NullProgressCallback));
                 newOperationName("Restoring original data");
-                WriteWithReadback(goodWrite, out writeException, out revertWriteNames);
+                List<string> failedRestores;
+                WriteWithReadback(goodWrite, out writeException, out failedRestores);
+                if (writeException == null) revertWriteNames = failedRestores;
                 if (writeException != null || revertWriteNames.Count > 0)
                 {
                     int choice = 0;
