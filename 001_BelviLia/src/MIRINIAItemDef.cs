@@ -335,11 +335,11 @@ namespace BelviLia
             else if (GLType == "RETENTIVE_ANALOG_BYTES")
                 RETENTIVE_ANALOG_BYTES = Convert.ToInt16(GLValue);
             else if (GLType == "RETENTIVE_DISCRETE_BYTES")
-                RETENTIVE_DISCRETE_BYTES = Convert.ToDouble(GLValue);
+                RETENTIVE_DISCRETE_BYTES = Convert.ToDouble(GLValue, System.Globalization.CultureInfo.InvariantCulture);
             else if (GLType == "VOLATILE_ANALOG_BYTES")
                 VOLATILE_ANALOG_BYTES = Convert.ToInt16(GLValue);
             else if (GLType == "VOLATILE_DISCRETE_BYTES")
-                VOLATILE_DISCRETE_BYTES = Convert.ToDouble(GLValue);
+                VOLATILE_DISCRETE_BYTES = Convert.ToDouble(GLValue, System.Globalization.CultureInfo.InvariantCulture);
             else if (GLType == "INPUT_BYTES")
                 INPUT_BYTES = Convert.ToInt16(GLValue);
             else if (GLType == "MAX_ANALOG_BROADCAST_ITEMS_PER_NODE")

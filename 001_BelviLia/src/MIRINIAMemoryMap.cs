@@ -433,7 +433,7 @@ public string tERROR {
             }
             if (attribName == "RETENTIVE_DISCRETE_BYTES")
             {
-                RETENTIVE_DISCRETE_BYTES = Convert.ToDouble(value);
+                RETENTIVE_DISCRETE_BYTES = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (attribName == "VOLATILE_ANALOG_BYTES")
             {
@@ -441,7 +441,7 @@ public string tERROR {
             }
             if (attribName == "VOLATILE_DISCRETE_BYTES")
             {
-                VOLATILE_DISCRETE_BYTES = Convert.ToDouble(value);
+                VOLATILE_DISCRETE_BYTES = Convert.ToDouble(value, System.Globalization.CultureInfo.InvariantCulture);
             }
             if (attribName == "INPUT_BYTES")
             {

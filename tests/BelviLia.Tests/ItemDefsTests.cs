@@ -1,3 +1,5 @@
+using System.Globalization;
+using System.Threading;
 using BelviLia;
 using Xunit;
 
@@ -28,7 +30,17 @@ namespace BelviLia.Tests
         public void MemAdjustedLibrary_HoldsThePaletteBlocks_AndLoadedItemSetTakesTheLimits()
         {
             MIRINIAMemModifier memmod = new MIRINIAMemModifier(MIRINIAItemDef.GetItemDef(2));
-            memmod.getAvailableMaps();
+            // a comma-decimal culture still reads the map's "0.125" as written
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                memmod.getAvailableMaps();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
             MIRINIAItemDef def = MIRINIAItemDef.GetMemAdjustedItemDef(2, memmod.GetMemMap(3));
             MIRINIAItemEnvironment library = def.NewBlockLibrary();
 
