@@ -1117,7 +1117,7 @@ namespace BelviLia
         }
 
         /// <summary>
-        /// Reads coils in blocks of 128 coils (16 data bytes per reply) and packs them into
+        /// Reads coils in blocks of up to 128 coils (up to 16 data bytes per reply) and packs them into
         /// ceil(count/8) bytes before unpacking. For example, count 300 gives 3 requests and a
         /// 38-byte buffer.
         /// </summary>
@@ -1162,7 +1162,7 @@ namespace BelviLia
                     ModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)(addr)));
 
                     //ModbusReqBuf[3:4]
-                    ModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)128));
+                    ModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)Math.Min(128, count - (i * 128))));
 
                     byte[] forAscii = FmtIntoAscii(ModbusReqBuf.ToArray());
                     SerialConnection.WriteToPort(forAscii);
