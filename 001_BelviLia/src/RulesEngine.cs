@@ -202,9 +202,9 @@ namespace BelviLia
             if(NeedParens) sb.Append('(');
             Left.PrettyPrintInternal(env, Info.Priority, sb);
             sb.Append(" "+Info.Symbol+" ");
-            // The right child gets the same priority as this node, not one higher, so "a b c - -"
-            // prints "a - b - c" without parentheses.
-            Right.PrettyPrintInternal(env, Info.Priority, sb);
+            // The right child gets one priority higher than this node, so "a b c - -"
+            // prints "a - (b - c)" with parentheses.
+            Right.PrettyPrintInternal(env, Info.Priority + 1, sb);
             if(NeedParens) sb.Append(')');
         }
 
