@@ -81,22 +81,19 @@ namespace DalsaNex
                     // An already evaluated point is only evaluated again when this path to it is shorter
                     if (closedset.Contains(y))
                     {
-                        // break leaves the whole neighbour loop, so the remaining neighbours of
-                        // this point are not examined on this pass.
+                        // continue skips only this neighbour, so the remaining neighbours of
+                        // this point are still examined on this pass.
                         if (!(y1 < g_score[y]))
-                            break;
+                            continue;
                         closedset.Remove(y);
                     }
                     if (!openSet.Contains(y) || y1 < g_score[y])
                     {
-                        // Entries are only added, never overwritten, so the first recorded parent,
-                        // g and f for a point are kept.
-                        if (!came_from.ContainsKey(y))
-                            came_from.Add(y, current);
-                        if (!g_score.ContainsKey(y))
-                            g_score.Add(y, y1);
-                        if (!f_score.ContainsKey(y))
-                            f_score.Add(y, g_score[y] + heuristicCostEstimate(y, end));
+                        // Entries are overwritten, so the parent, g and f for a point always
+                        // reflect the shortest path found so far.
+                        came_from[y] = current;
+                        g_score[y] = y1;
+                        f_score[y] = g_score[y] + heuristicCostEstimate(y, end);
                         if (!openSet.Contains(y))
                             openSet.Add(y);
                     }
