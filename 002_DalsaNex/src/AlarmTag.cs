@@ -80,6 +80,7 @@ namespace DalsaNex
             if (TagBlock != null
                 && TagBlock.at != null
                 && TagBlock.at.Name != null
+                && NMtoUse != null
                 && NMtoUse.offpageconnectors.offpageconnectorNames.Contains(TagBlock.at.Name))
             {
                 // The block is removed from its connector only if it is actually listed there, so
@@ -99,8 +100,8 @@ namespace DalsaNex
         {
             get { return offpageable; }
             // Setting this property also chooses the node manager: the basic_settup instance when
-            // it is present, otherwise the edit page's. cleanupOffPage reads NMtoUse, so it must
-            // be set through here before cleanup runs.
+            // it is present, otherwise the edit page's. Until it is set, cleanupOffPage has nothing
+            // to clean up.
             set{
                 if (bas != null)
                 {
