@@ -442,11 +442,16 @@ namespace DalsaNex
             List<string> BlockOutput = new List<string>();
             BlockOutput.Add("Block                                                    File 1       File 2");
 
-            // The loop runs over the compared list's length and indexes the local list at the same
-            // position, so the local list must be at least as long. If it is longer, its extra
-            // blocks are never reported.
-            for (int x = 0; x < readBlockList.Count; x++)
+            // The loop runs over the longer of the two lists and compares blocks at the same
+            // position. A block present in only one list is reported as a mismatch.
+            for (int x = 0; x < Math.Max(readBlockList.Count, localList.Count); x++)
             {
+                if (x >= localList.Count || x >= readBlockList.Count)
+                {
+                    // No block follows in the shorter list, so there are no more inputs to pair.
+                    BlockOutput.Add(" " + x + "          Function Mismatch                               " + (x < localList.Count ? localList[x].DisplayName : "Missing 1") + "       " + (x < readBlockList.Count ? readBlockList[x].DisplayName : "Missing 2"));
+                    continue;
+                }
                 if (readBlockList[x].FunctionNum != localList[x].FunctionNum)
                 {
                     // Mismatched blocks add no inputs to the shared lists.
