@@ -163,19 +163,21 @@ namespace DalsaNex
                         // replaced as a string and then loaded back as a new object.
                         string regsave2 = System.Windows.Markup.XamlWriter.Save(TagBlock.Content);
                         string regsav2 = null;
+                        string xamlValue = DesignerItem.XamlLabelText(value);
+                        string xamlOldname = DesignerItem.XamlLabelText(oldname);
                         // A block still showing the default "Alarm Tag" text gets the new name
                         // whatever the old name was.
-                        if (regsave2.Contains("Text=\"Alarm Tag"))
+                        if (regsave2.Contains("Text=\"Alarm Tag\""))
                         {
-                            regsav2 = regsave2.Replace("Text=\"Alarm Tag\"", "Text=\"" + value + "\"");                        
+                            regsav2 = regsave2.Replace("Text=\"Alarm Tag\"", "Text=\"" + xamlValue + "\"");                        
                         }
-                        else if (regsave2.Contains("Text=\"" + oldname + "\""))
+                        else if (regsave2.Contains("Text=\"" + xamlOldname + "\""))
                         {
-                            regsav2 = regsave2.Replace("Text=\"" + oldname + "\"", "Text=\"" + value + "\"");                        
+                            regsav2 = regsave2.Replace("Text=\"" + xamlOldname + "\"", "Text=\"" + xamlValue + "\"");                        
                         }
-                        else if (regsave2.Contains("Text=\" " + oldname + " \""))
+                        else if (regsave2.Contains("Text=\" " + xamlOldname + " \""))
                         {
-                            regsav2 = regsave2.Replace("Text=\" " + oldname + " \"", "Text=\"" + value + "\"");                        
+                            regsav2 = regsave2.Replace("Text=\" " + xamlOldname + " \"", "Text=\"" + xamlValue + "\"");                        
                         }
                         else
                         {
@@ -185,7 +187,7 @@ namespace DalsaNex
                             // with a Text attribute added. This relies on the serialized content
                             // ending in exactly "/></Border>" or a tag of the same length.
                             regsav2 = regsave2.Substring(0, regsave2.Length - 11);//taking off the /Border> at the end
-                            regsav2 = regsav2 + "Text=\"" + value + "\"/></Border>";
+                            regsav2 = regsav2 + "Text=\"" + xamlValue + "\"/></Border>";
                         }
 
                         //convert string back to object to save

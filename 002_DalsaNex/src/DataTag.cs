@@ -41,9 +41,9 @@ namespace DalsaNex
             // Cleared first, so the tag reads as not offpageable even when it has no connector to
             // detach.
             offpageable = false;
-            // Relies on NMtoUse having been set by the Offpageable setter; the checks before it
-            // stop at a missing block, data tag or name.
-            if ((!(TagBlock == null)) && (!(TagBlock.dt == null)) && (!(TagBlock.dt.Name == null)) && NMtoUse.offpageconnectors.offpageconnectorNames.Contains(TagBlock.dt.Name))
+            // NMtoUse is set by the Offpageable setter; until then, as at a missing block, data
+            // tag or name, there is nothing to clean up.
+            if ((!(TagBlock == null)) && (!(TagBlock.dt == null)) && (!(TagBlock.dt.Name == null)) && (!(NMtoUse == null)) && NMtoUse.offpageconnectors.offpageconnectorNames.Contains(TagBlock.dt.Name))
             {
                 // The block is removed from the offscreen list only if it is in it. The link
                 // fields below are reset either way.
@@ -145,18 +145,19 @@ namespace DalsaNex
                             // edited in place.
                             string blockXAML = XamlWriter.Save((TagBlock as DesignerItem).Content);
                             string blockXAMLmod = null;
+                            string xamlValue = DesignerItem.XamlLabelText(value);
                             // Handles a block still showing the placeholder label "Tag".
-                            if (blockXAML.Contains("Text=\"Tag"))
+                            if (blockXAML.Contains("Text=\"Tag\""))
                             {
-                                blockXAMLmod = blockXAML.Replace("Text=\"Tag\"", "Text=\"" + value + "\"");
+                                blockXAMLmod = blockXAML.Replace("Text=\"Tag\"", "Text=\"" + xamlValue + "\"");
                             }
                             else if (blockXAML.Contains("Text=\"" + oldname + "\""))
                             {
-                                blockXAMLmod = blockXAML.Replace("Text=\"" + oldname + "\"", "Text=\"" + value + "\"");
+                                blockXAMLmod = blockXAML.Replace("Text=\"" + oldname + "\"", "Text=\"" + xamlValue + "\"");
                             }
                             else if (blockXAML.Contains("Text=\" " + oldname + " \""))
                             {
-                                blockXAMLmod = blockXAML.Replace("Text=\" " + oldname + " \"", "Text=\"" + value + "\"");
+                                blockXAMLmod = blockXAML.Replace("Text=\" " + oldname + " \"", "Text=\"" + xamlValue + "\"");
                             }
                             else if (blockXAML.Contains("Text=\""))
                             {
@@ -174,7 +175,7 @@ namespace DalsaNex
                             {
                                 //strip the closing tags and append Text="Name"
                                 blockXAMLmod = blockXAML.Substring(0, blockXAML.Length - 11);
-                                blockXAMLmod = blockXAMLmod + "Text=\"" + value + "\"/></Border>";
+                                blockXAMLmod = blockXAMLmod + "Text=\"" + xamlValue + "\"/></Border>";
                             }
 
                             var read = System.Xml.XmlReader.Create(new StringReader(blockXAMLmod));

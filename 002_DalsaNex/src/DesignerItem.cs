@@ -62,5 +62,14 @@ namespace DalsaNex
                 ToolTip = ((VisualBlock)Content).Description;
             }
         }
+
+        /// <summary>
+        /// A label as it stands in the Text attribute of an item's saved content: markup
+        /// characters escaped, and a leading "{" kept from being read as a markup extension.
+        /// </summary>
+        public static string XamlLabelText(string label)
+        {
+            return (label.StartsWith("{") ? "{}" : "") + label.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+        }
     }
 }

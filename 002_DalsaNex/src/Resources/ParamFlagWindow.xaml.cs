@@ -46,7 +46,7 @@ namespace DalsaNex.Resources
             if (ParamBlock.pF.Name != previousName)
             {
                 string reinstantiate = XamlWriter.Save(ParamBlock.Content);
-                string newstring = reinstantiate.Replace("Text=\"P: " + previousName + "\"", "Text=\"P: " + textName.Text + "\"");
+                string newstring = reinstantiate.Replace("Text=\"" + DesignerItem.XamlLabelText("P: " + previousName) + "\"", "Text=\"" + DesignerItem.XamlLabelText("P: " + textName.Text) + "\"");
                 object newobject = XamlReader.Load(XmlReader.Create(new StringReader(newstring)));
                 ParamBlock.Content = newobject;
             }
