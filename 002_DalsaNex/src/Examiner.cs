@@ -52,18 +52,23 @@ namespace DalsaNex
 
         public delegate void ReadWatchValues();
 
-        public void startExaminer()
+        /// <summary>
+        /// Returns false when polling did not start, so the caller ends this examiner.
+        /// </summary>
+        public bool startExaminer()
         {
             // checkForValidMIRINIA returns true even when the CRCs differ, since it only warns about
-            // that, so the table is built and polling starts anyway. With no connection selected
-            // it also returns true, and the table is still built.
+            // that, so the table is built and polling starts anyway. With no connection selected,
+            // or a controller node that differs from the open config, it returns false.
             if (checkForValidMIRINIA())
             {
                 buildInOuttoAddressTable();
                 var ts = new ThreadStart(updateWatchValues);
                 theThread = new Thread(ts);
                 theThread.Start();
+                return true;
             }
+            return false;
         }
 
         public void endExaminer()
@@ -75,6 +80,10 @@ namespace DalsaNex
                     // Abort can throw inside the polling loop at any point; any failure here is
                     // shown to the user, but the cleanup of live values below still runs.
                     theThread.Abort();
+                }
+                // The connection is closed even when the check kept polling from starting.
+                if (Conn != null)
+                {
                     Conn.Close();
                 }
             }
@@ -96,10 +105,6 @@ namespace DalsaNex
                     {
                         foreach (Connection aConnection in aConnector.Connections)
                         {
-                            // These two lookups always read the first pair and throw if the item
-                            // has no mapped parameters; their results are not used.
-                            string displayName = InOuttoAddressTable[thatItem][0];
-                            string[] whereToLook = InOuttoAddressTable[thatItem][1].Split('.');
                             if (aConnection.Output != null)
                             {
                                 // Only output connections carry a LiveValue, so clearing those
@@ -150,7 +155,7 @@ namespace DalsaNex
         //If not, everything with live values is just wrong.
         public bool checkForValidMIRINIA()
         {
-            bool validMIRINIA = true;
+            bool validMIRINIA = false;
             try
             {
                 if (Conn != null)
@@ -188,6 +193,7 @@ namespace DalsaNex
                             else
                             {
                                 MessageBox.Show("The CRC on the controller (" + remoteConfigCRC + ") does not match the CRC in the currently open config(" + localConfigCRC + "). Live values will be shown, but may not be correct.", "ConfigCRC mismatch", MessageBoxButton.OK);
+                                validMIRINIA = true;
                             }
                         }
                     }
@@ -202,9 +208,10 @@ namespace DalsaNex
             }
             catch (Exception e)
             {
-                // If the check itself fails, the user is told but validMIRINIA stays true, so
+                // If the check itself fails, the user is told but validMIRINIA is set to true, so
                 // examining still goes ahead.
                 MessageBox.Show("Could not confirm that the controllers config matches the config open in draw.", "ConfigCRC mismatch", MessageBoxButton.OK);
+                validMIRINIA = true;
             }
             return validMIRINIA;
         }
@@ -512,13 +519,13 @@ namespace DalsaNex
                                     string[] whereToLook = InOuttoAddressTable[thatItem][k + 1].Split('.');
 
                                     // Checking for '?' stops " ?" from being added again on every
-                                    // failed poll. This calls Contains on readValue, so a value
-                                    // that was never filled would be null at this point.
-                                    if (aConnection.Input != null && aConnection.InputName == displayName && !aConnection.Input.readValue.Contains('?'))
+                                    // failed poll. A value that was never filled is null and is
+                                    // marked as well.
+                                    if (aConnection.Input != null && aConnection.InputName == displayName && (aConnection.Input.readValue == null || !aConnection.Input.readValue.Contains('?')))
                                     {
                                         aConnection.Input.readValue = aConnection.Input.readValue + " ?";
                                     }
-                                    if (aConnection.Output != null && aConnection.Output.Name == displayName && !aConnection.LiveValue.Contains('?'))
+                                    if (aConnection.Output != null && aConnection.Output.Name == displayName && (aConnection.LiveValue == null || !aConnection.LiveValue.Contains('?')))
                                     {
                                         aConnection.LiveValue = aConnection.LiveValue + " ?";
                                     }
@@ -536,14 +543,14 @@ namespace DalsaNex
                         string[] whereToLook = InOuttoAddressTable[thatItem][k + 1].Split('.');
                         foreach (Input thisInput in block.Inputs)
                         {
-                            if (thisInput.Name == displayName && !thisInput.readValue.Contains('?'))
+                            if (thisInput.Name == displayName && (thisInput.readValue == null || !thisInput.readValue.Contains('?')))
                             {
                                 thisInput.readValue = thisInput.readValue + " ?";
                             }
                         }
                         foreach (Output thisOutput in block.Outputs)
                         {
-                            if (thisOutput.Name == displayName && !thisOutput.readValue.Contains('?'))
+                            if (thisOutput.Name == displayName && (thisOutput.readValue == null || !thisOutput.readValue.Contains('?')))
                             {
                                 thisOutput.readValue = thisOutput.readValue + " ?";
                             }
@@ -573,7 +580,7 @@ namespace DalsaNex
                                                 VisualBlock currBlock = aConnection.Sink.ParentDesignerItem.Content as VisualBlock;
                                                 foreach (Input thisInput in currBlock.Inputs)
                                                 {
-                                                    if (thisInput.Name == aConnection.InputName && !thisInput.readValue.Contains('?'))
+                                                    if (thisInput.Name == aConnection.InputName && (thisInput.readValue == null || !thisInput.readValue.Contains('?')))
                                                     {
                                                         thisInput.readValue = thisInput.readValue + " ?";
                                                     }
@@ -616,7 +623,7 @@ namespace DalsaNex
                 vals.Add(4, val4);
                 vals.Add(5, val5);
             }
-            // Up to 10 back-to-back timeouts or IO errors, 200 ms apart (about 2 s), are let
+            // Up to 10 back-to-back failures, 200 ms apart (about 2 s), are let
             // through before the display is marked as lost. A successful pass resets the count.
             int readErr = 10;
             while (continueReading)
@@ -772,9 +779,9 @@ namespace DalsaNex
                 }
                 catch (Exception e)
                 {
-                    // Only timeout and IO failures are counted. Any other exception is swallowed
-                    // and the loop simply polls again.
-                    if (e is TimeoutException || e is IOException)
+                    // Every failure except an abort request is counted, and polled again after a
+                    // pause until the count runs out.
+                    if (!(e is ThreadAbortException))
                     {
                         if (readErr > 0)
                         {
@@ -809,30 +816,36 @@ namespace DalsaNex
             // connection.
             theThread.Abort();
             Thread.Sleep(500);
-            Conn.tempClose();
-            Conn.open();
-            foreach (DesignerItem thatItem in InOuttoAddressTable.Keys)
+            try
             {
-                VisualBlock block = (VisualBlock)thatItem.Content;
-                if (item == block)
+                Conn.tempClose();
+                Conn.open();
+                foreach (DesignerItem thatItem in InOuttoAddressTable.Keys)
                 {
-                    for (int k = 0; k < InOuttoAddressTable[thatItem].Count; k += 2)
+                    VisualBlock block = (VisualBlock)thatItem.Content;
+                    if (item == block)
                     {
-                        string displayName = InOuttoAddressTable[thatItem][k];
-                        string[] whereToLook = InOuttoAddressTable[thatItem][k + 1].Split('.');
-
-                        if (inpOup != null && inpOup == displayName)
+                        for (int k = 0; k < InOuttoAddressTable[thatItem].Count; k += 2)
                         {
+                            string displayName = InOuttoAddressTable[thatItem][k];
+                            string[] whereToLook = InOuttoAddressTable[thatItem][k + 1].Split('.');
+
+                            if (inpOup != null && inpOup == displayName)
+                            {
                                 writeToArrayLocation(whereToLook, value);
+                            }
                         }
                     }
                 }
             }
-            // Polling starts again on a new thread. vals is kept because it is not empty, and the
-            // address table is not rebuilt.
-            var ts = new ThreadStart(updateWatchValues);
-            theThread = new Thread(ts);
-            theThread.Start();
+            finally
+            {
+                // Polling starts again on a new thread. vals is kept because it is not empty, and
+                // the address table is not rebuilt.
+                var ts = new ThreadStart(updateWatchValues);
+                theThread = new Thread(ts);
+                theThread.Start();
+            }
 
         }
 
@@ -845,7 +858,7 @@ namespace DalsaNex
             {
                 case "2":
                     //Write to register
-                    ushort write2 = (ushort)Convert.ToInt16(value);
+                    ushort write2 = Convert.ToInt32(value) < 0 ? (ushort)Convert.ToInt16(value) : Convert.ToUInt16(value);
                     Conn.WriteParamReg(1257 + Convert.ToInt16(location[1]), write2);
                     break;
                 case "3":
@@ -857,7 +870,7 @@ namespace DalsaNex
                     break;
                 case "4":
                     //Write to register
-                    ushort write4 = (ushort)Convert.ToInt16(value);
+                    ushort write4 = Convert.ToInt32(value) < 0 ? (ushort)Convert.ToInt16(value) : Convert.ToUInt16(value);
                     Conn.WriteParamReg(1513 + Convert.ToInt16(location[1]), write4);
                     break;
                 case "5":

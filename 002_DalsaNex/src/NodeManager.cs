@@ -2931,12 +2931,17 @@ namespace DalsaNex
                     ActiveHardScreen.Close();
                 }
                 // Calling this method switches the examiner on and off: the first call starts it
-                // on the selected tab's page, the next call ends it.
+                // on the selected tab's page, the next call ends it. One that could not start is
+                // ended at once, so the next call starts again.
                 if (newEx == null)
                 {
                     TabItem tbi = (TabItem)bas.tabControl1.SelectedItem;
                     newEx = new Examiner(Nodes[tbi.nodeNumber].NodePages[tbi.pageNumber], this);
-                    newEx.startExaminer();
+                    if (!newEx.startExaminer())
+                    {
+                        newEx.endExaminer();
+                        newEx = null;
+                    }
                 }
                 else
                 {
@@ -2959,8 +2964,15 @@ namespace DalsaNex
             if (newEx == null)
             {
                 newEx = new Examiner(ePage, this, nodeNum);
-                newEx.startExaminer();
-                ePage.valueColumn.IsReadOnly = false;
+                if (newEx.startExaminer())
+                {
+                    ePage.valueColumn.IsReadOnly = false;
+                }
+                else
+                {
+                    newEx.endExaminer();
+                    newEx = null;
+                }
             }
             else
             {
