@@ -334,11 +334,11 @@ namespace DalsaNex
                         Nodes[i].NodePages.Add(dc.Page, dc);
                         ExistingCanvas.Add(dc);
                         MDBList.addCanvas(dc);
+                        return true;
                     }
 
-                    // After a page-0 canvas has just been added, its key now exists, so the method
-                    // returns false even though the canvas was added. Callers then skip adding a
-                    // tab for it.
+                    // A canvas with a page number already set is only added when that page number
+                    // is still free on the node.
                     if (!Nodes[i].NodePages.ContainsKey(dc.Page))
                     {
                         Nodes[i].NodePages.Add(dc.Page, dc);
@@ -597,9 +597,9 @@ namespace DalsaNex
                 MemoryStream ms = new MemoryStream();
                 xElement.Save(ms);
 
-                // File.OpenWrite does not truncate the file. If the new compressed data is shorter
-                // than the old file, the old trailing bytes stay after it.
-                using (FileStream fileStream = File.OpenWrite(filename))
+                // File.Create truncates an existing file, so no old trailing bytes stay after the
+                // new compressed data.
+                using (FileStream fileStream = File.Create(filename))
                 using (var writeStream = new System.IO.Compression.GZipStream(fileStream, System.IO.Compression.CompressionMode.Compress))
                     CopyStream(ms, writeStream);
 
@@ -643,7 +643,7 @@ namespace DalsaNex
                     xElement.Save(ms);
                     // The path is only stored, and the title bars updated, after a successful
                     // write, so a failed Save As keeps the previous file name.
-                    using (FileStream fileStream = File.OpenWrite(saveFileDialog.FileName))
+                    using (FileStream fileStream = File.Create(saveFileDialog.FileName))
                     using (var writeStream = new System.IO.Compression.GZipStream(fileStream, System.IO.Compression.CompressionMode.Compress))
                         CopyStream(ms, writeStream);
 
@@ -1179,10 +1179,13 @@ namespace DalsaNex
             try
             {
                 XElement root = LoadSerializedDataFromFile(filename);
-                // The clear comes after loading, so a file that fails to load still wipes the
-                // current project.
-                cleanupNodeManager();
-                openXML(root);
+                // The current project is only cleared once a root has been loaded, so a file that
+                // fails to load keeps the current project.
+                if (root != null)
+                {
+                    cleanupNodeManager();
+                    openXML(root);
+                }
             }
             catch (NullReferenceException exc)
             {
@@ -1610,7 +1613,7 @@ namespace DalsaNex
             }
             foreach (AlarmTag aT in dTList.aTList)
             {
-                if (aT != null)
+                if (aT != null && allgood)
                 {
                     if (!knownTags.Contains(aT.Name))
                     {
@@ -2738,6 +2741,10 @@ namespace DalsaNex
                                                         uMIRINIA.Close();
                                                         MessageBox.Show("Something unknown went wrong with the send.  Try saving your file, restarting DalsaNex, and disconnecting and reconnecting the MIRINIA before attempting to write to the MIRINIA again.\n" + exc.Message + "\n" + exc.TargetSite + "\n" + exc.StackTrace, "Error has occurred", MessageBoxButton.OK);
                                                     }
+                                                }
+                                                else
+                                                {
+                                                    uMIRINIA.Close();
                                                 }
                                             }
                                         }
