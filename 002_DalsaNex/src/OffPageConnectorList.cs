@@ -119,7 +119,10 @@ namespace DalsaNex
                         }
                     }
                 }
+            }
 
+            foreach (DesignerCanvas dc in dcs)
+            {
                 foreach (DesignerItem item in theseOffpages)
                 {
                     if (item.itemType == "OffpageConnector")
@@ -205,8 +208,12 @@ namespace DalsaNex
         public short resolveOffpages(List<DesignerCanvas> dcs)
         {
 
-            // Source and SourceOut are not cleared before the scan, so a source left over from an
-            // earlier call still produces 2 even when no wire feeds the group any longer.
+            // The source is looked for again, so one left over from an earlier call does not
+            // survive once no wire feeds the group. A tag made the group's source by its
+            // Offpageable setter has no wire in, so the search starts from it.
+            Source = theseOffpages.FirstOrDefault(item => item.itemType != "OffpageConnector" && item.isOffscreenSource);
+            SourceBlock = null;
+            SourceOut = null;
             bool first = false;
 
             foreach (DesignerCanvas dc in dcs)
@@ -394,8 +401,11 @@ namespace DalsaNex
                         }
                     }
                 }
-                // The type check and the output copy run per canvas, once a source is known, so
-                // pages scanned before the source was found are not retyped in this call.
+            }
+            // The type check and the output copy run on every canvas once the source scan is
+            // complete, so every page is retyped in this call.
+            foreach (DesignerCanvas dc in dcs)
+            {
                 if (SourceOut != null)
                 {
                     foreach (DesignerItem item in theseOffpages)
