@@ -210,6 +210,10 @@ namespace DalsaNex.OutBuffer
                         {
                             foreach (int d in dcs.NodePages.Keys)
                             {
+                                if (error)
+                                {
+                                    break;
+                                }
                                 foreach (DesignerItem ds1 in dcs.NodePages[d].Children.OfType<DesignerItem>())
                                 {
                                     if (ds1.itemType == "Block")
