@@ -227,6 +227,18 @@ namespace DalsaNex.OutBuffer
         }
 
         /// <summary>
+        /// Follows branch links back to the item that drives the connection.
+        /// </summary>
+        private static DesignerItem realSourceItem(Connection connection)
+        {
+            while (connection.Source.ParentDesignerItem == null)
+            {
+                connection = connection.Source.branchConnection;
+            }
+            return connection.Source.ParentDesignerItem;
+        }
+
+        /// <summary>
         /// For each remote name that belongs to blNode, finds its slot in this node's maps and adds
         /// a packed two-byte entry. There are three passes: persistent parameter (P), volatile
         /// parameter (VP) and block output (O). A name that matches no map is skipped.
@@ -1042,7 +1054,7 @@ namespace DalsaNex.OutBuffer
             {
                 // Sorting by data tag name gives a stable order for remote inputs that does not
                 // depend on drawing order.
-                List<Connection> realConnOrdered = RealConnections.OrderBy(connection => connection.Source.ParentDesignerItem.dt.Name).ToList();
+                List<Connection> realConnOrdered = RealConnections.OrderBy(connection => realSourceItem(connection).dt.Name).ToList();
                 foreach (Connection aConnection in realConnOrdered)
                 {
                     if (aConnection != null)
