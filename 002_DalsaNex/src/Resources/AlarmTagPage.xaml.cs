@@ -385,32 +385,42 @@ namespace DalsaNex.Resources
                 this.newAT.Alarm2Trigger = "Edge Triggered Event";
                 this.newAT.Alarm2onActive = "";
             }
+            short coil;
+            if (!Int16.TryParse(this.textmod.Text, out coil))
+            {
+                MessageBox.Show("Modbus address must be a whole number", "Invalid Modbus address", MessageBoxButton.OK);
+                return;
+            }
+            bool coilTaken = bas.thisNodeManager.MDBList.usedCoils.ContainsKey(coil) && bas.thisNodeManager.MDBList.usedCoils[coil] != this.sinkBlocktoTag;
             // Releases the previous coil only if this sink block still owns it, so a coil that
             // another block has claimed is never released.
-            if (this.newAT.sourceAddress != null)
+            if (this.newAT.sourceAddress != null && !coilTaken)
             {
-                if (bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(newAT.sourceAddress)] == this.sinkBlocktoTag)
+                if (bas.thisNodeManager.MDBList.usedCoils.ContainsKey(Convert.ToInt16(newAT.sourceAddress)) && bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(newAT.sourceAddress)] == this.sinkBlocktoTag)
                 {
                     bas.thisNodeManager.MDBList.usedCoils.Remove(Convert.ToInt16(newAT.sourceAddress));
                 }
             }
             // The usedCoils key is the Int16 value of the text, so "07" and "7" are treated as the
             // same coil.
-            if (!bas.thisNodeManager.MDBList.usedCoils.ContainsKey(Convert.ToInt16(this.textmod.Text)))
+            if (!bas.thisNodeManager.MDBList.usedCoils.ContainsKey(coil))
             {
-                bas.thisNodeManager.MDBList.usedCoils.Add(Convert.ToInt16(this.textmod.Text), this.sinkBlocktoTag);
+                bas.thisNodeManager.MDBList.usedCoils.Add(coil, this.sinkBlocktoTag);
                 this.newAT.sourceAddress = this.textmod.Text;
             }
             else
             {
                 // A coil already held by this block is accepted again without any change.
-                if (bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(this.textmod.Text)] != this.sinkBlocktoTag)
+                if (bas.thisNodeManager.MDBList.usedCoils[coil] != this.sinkBlocktoTag)
                 {
                     MessageBox.Show("Modbus address already in use, choose another","Repeat Modbus address",MessageBoxButton.OK);
                     getout = false;
                 }
             }
-            this.newAT.sourceAddress = this.textmod.Text;
+            if (getout)
+            {
+                this.newAT.sourceAddress = this.textmod.Text;
+            }
             this.newAT.AlarmNode = dc.Node;
 
             thispageTag = this.newAT;
