@@ -116,7 +116,7 @@ namespace DalsaNex.Resources
                                     // 100 gives x1 = 215 and x2 = 872.
                                     double x1 = Math.Max(Canvas.GetLeft(item) - 85, 200);
                                     double x2 = Math.Max(Canvas.GetLeft(item) + item.Width + 472, 400);
-                                    double y1 = Math.Max(Canvas.GetTop(item) + 100, 200);
+                                    double y1 = Math.Max(Canvas.GetTop(item) - 100, 200);
                                     double y2 = Math.Max(Canvas.GetTop(item) + item.Height + 250, 400);
 
                                     tempzoom.AnimatedZoomTo(new Rect(new Point(x1, y1), new Point(x2, y2)));
