@@ -35,6 +35,7 @@ namespace DalsaNex.Resources
                     Ancestor = ((DesignerItem)source).dt;
                 }
                 
+                bool dataToSettled = false;
                 foreach (DesignerItem d in dIList)
                 {
                     // Only register data tags become descendants, and each one is added once, in
@@ -44,7 +45,7 @@ namespace DalsaNex.Resources
                         Descendants.Add(d.dt);
                         // Tags with no inheritance map are skipped here, so they neither tick nor
                         // untick the box.
-                        if(d.dt.thingsToInherit != null)
+                        if(!dataToSettled && d.dt.thingsToInherit != null)
                         {
                             if (d.dt.thingsToInherit.ContainsKey("dataTo"))
                             {
@@ -56,14 +57,14 @@ namespace DalsaNex.Resources
                                 {
                                     this.dataToCB.IsChecked = false;
                                     // The first tag that lacks this field, or inherits it from
-                                    // another tag, unticks the box and ends the scan.
-                                    break;
+                                    // another tag, unticks the box, and later tags no longer change it.
+                                    dataToSettled = true;
                                 }
                             }
                             else
                             {
                                 this.dataToCB.IsChecked = false;
-                                break;
+                                dataToSettled = true;
                             }                            
                         }
                     }
