@@ -675,19 +675,25 @@ namespace DalsaNex.Resources
             newDT.blockInput = BlockInput;
             newDT.OnState = text16.Text;
             newDT.OffState = text17.Text;
+            if (textmod.Text == "" || !IsDigitsOnly(textmod.Text))
+            {
+                System.Windows.MessageBox.Show("Modbus address must be a number", "Modbus address", System.Windows.MessageBoxButton.OK);
+                return;
+            }
             if (textmod.Text.Length > 3)
             {
                 // Applies the same three-character trim to whatever the user typed, so "40123" is
                 // stored as "123". This runs before the duplicate check below, so the usedRegs and
                 // usedCoils keys are always short numbers.
                 textmod.Text = Convert.ToInt16(textmod.Text.Remove(0, textmod.Text.Length - 3)).ToString();
-                newDT.sourceAddress = textmod.Text;
             }
             if (newDT.valueType == "register")
             {
                 //Validation of Modbus address
                 //Check if you are changing the modbus address of an existing sink,if yes remove it from the dictionary
-                if (bas.thisNodeManager.MDBList.usedRegs.ContainsKey(Convert.ToInt16(textmod.Text)) && newDT.sourceAddress != null && bas.thisNodeManager.MDBList.usedRegs[Convert.ToInt16(newDT.sourceAddress)] == sinkBlocktoTag)
+                // The old address is kept while the new one belongs to another block.
+                bool regTaken = bas.thisNodeManager.MDBList.usedRegs.ContainsKey(Convert.ToInt16(textmod.Text)) && bas.thisNodeManager.MDBList.usedRegs[Convert.ToInt16(textmod.Text)] != sinkBlocktoTag;
+                if (newDT.sourceAddress != null && !regTaken && bas.thisNodeManager.MDBList.usedRegs.ContainsKey(Convert.ToInt16(newDT.sourceAddress)) && bas.thisNodeManager.MDBList.usedRegs[Convert.ToInt16(newDT.sourceAddress)] == sinkBlocktoTag)
                 {
                     bas.thisNodeManager.MDBList.usedRegs.Remove(Convert.ToInt16(newDT.sourceAddress));
                 }
@@ -717,7 +723,8 @@ namespace DalsaNex.Resources
             {
                 //Validation of Modbus address
                 //Check if you are changing the modbus address of an existing sink,if yes remove it from the dictionary
-                if (bas.thisNodeManager.MDBList.usedCoils.ContainsKey(Convert.ToInt16(textmod.Text)) && newDT.sourceAddress != null && bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(newDT.sourceAddress)] == sinkBlocktoTag)
+                bool coilTaken = bas.thisNodeManager.MDBList.usedCoils.ContainsKey(Convert.ToInt16(textmod.Text)) && bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(textmod.Text)] != sinkBlocktoTag;
+                if (newDT.sourceAddress != null && !coilTaken && bas.thisNodeManager.MDBList.usedCoils.ContainsKey(Convert.ToInt16(newDT.sourceAddress)) && bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(newDT.sourceAddress)] == sinkBlocktoTag)
                 {
                     bas.thisNodeManager.MDBList.usedCoils.Remove(Convert.ToInt16(newDT.sourceAddress));
                 }
@@ -1019,7 +1026,7 @@ namespace DalsaNex.Resources
                                     // check below then drops the leftover quote. Text shorter than
                                     // 2 characters throws.
                                     tb.Text = newline[1].Substring(1, newline[1].Length - 2);
-                                    if (tb.Text.Substring(tb.Text.Length - 1, 1) == "\"")//with fileIO extra "" is added at the end   
+                                    if (tb.Text.Length > 0 && tb.Text.Substring(tb.Text.Length - 1, 1) == "\"")//with fileIO extra "" is added at the end   
                                     {
                                         tb.Text = tb.Text.Substring(0, tb.Text.Length - 1);
                                     }
@@ -1034,10 +1041,10 @@ namespace DalsaNex.Resources
         private void exportstButton_Click(object sender, RoutedEventArgs e)
         {
             int k1 = Regex.Matches(statesTB.Text, "[a-zA-Z]").Count;
-            if (k1 == 0)
+            if (k1 == 0 && statesTB.Text != "")
             {
-                // The array holds the header line plus one line per state. An empty count passes
-                // the letter check but throws when parsed.
+                // The array holds the header line plus one line per state. An empty count is
+                // skipped.
                 string[] multistateList = new string[Convert.ToInt16(statesTB.Text) + 1];
                 multistateList[0] = "Data    Text";
                     List<TextBox> multistateTBs = new List<TextBox>();
