@@ -80,11 +80,11 @@ namespace DalsaNex.Resources
             get { return replacestring; }
             set
             {
-                // An empty value is not stored, so the previous replacement text stays in place.
+                // An empty value is still stored after the message box. Replace then skips the
+                // replacement because the string is empty.
+                replacestring = value;
                 if (string.IsNullOrEmpty(value))
                     MessageBox.Show("Replace string is mandatory.", "No Replace String", System.Windows.MessageBoxButton.OK);
-                else
-                    replacestring = value;
             }
         }
 
@@ -640,9 +640,9 @@ namespace DalsaNex.Resources
                         // When the old name equals the new one or is null, the label is looked for
                         // under the placeholder text "Offpage" instead.
                         if ((oldvalue != null) && (oldvalue != item.OffPageName))
-                            output = XamlBlock.Replace("Text=\"" + oldvalue + "\"", "Text=\"" + item.OffPageName + "\"");
+                            output = XamlBlock.Replace("Text=\"" + DesignerItem.XamlLabelText(oldvalue) + "\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
                         else
-                            output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                            output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
 
                         object yournewblockobj = XamlReader.Load(XmlReader.Create(new StringReader(output)));
                         item.Content = yournewblockobj;
@@ -655,9 +655,9 @@ namespace DalsaNex.Resources
                         string output;
 
                         if ((oldvalue != null) && (oldvalue != item.OffPageName))
-                            output = XamlBlock.Replace("Text=\"" + oldvalue + "\"", "Text=\"" + item.OffPageName + "\"");
+                            output = XamlBlock.Replace("Text=\"" + DesignerItem.XamlLabelText(oldvalue) + "\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
                         else
-                            output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + item.OffPageName + "\"");
+                            output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
 
                         object yournewblockobj = XamlReader.Load(XmlReader.Create(new StringReader(output)));
                         item.Content = yournewblockobj;
