@@ -79,6 +79,7 @@ namespace DalsaNex.Resources
             if (theThread.IsAlive == true)
             {
                 theThread.Abort();
+                theThread.Join();
             }
 
             if (this.Conn != null && !this.Conn.isClosed)
@@ -282,8 +283,8 @@ namespace DalsaNex.Resources
                 catch (Exception e)
                 {
                     // Timeouts and IO errors are retried up to 10 times 200 ms apart; after that
-                    // every failing pass marks values as lost without sleeping. Other exceptions
-                    // are swallowed and the loop continues.
+                    // every failing pass marks values as lost without sleeping. Other exceptions,
+                    // but for an abort, mark values as lost and are retried 200 ms apart.
                     if (e is TimeoutException || e is System.IO.IOException)
                     {
                         if (ogCounter > 0)
@@ -295,6 +296,11 @@ namespace DalsaNex.Resources
                         {
                             this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ReadWatchValues(writeCommLostValues));
                         }
+                    }
+                    else if (!(e is System.Threading.ThreadAbortException))
+                    {
+                        this.Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new ReadWatchValues(writeCommLostValues));
+                        System.Threading.Thread.Sleep(200);
                     }
                 }
             }
