@@ -29,8 +29,8 @@ namespace DalsaNex.Resources
         List<string> Blacklist = new List<string>();
         
         /// <summary>
-        /// Unlike InOutScreen, this dialog performs no empty-block check, so an input block with no
-        /// inputs fails when OK reads the first item.
+        /// Unlike InOutScreen, this dialog performs no empty-block check when opened; an input block
+        /// with no inputs simply closes without a result on OK.
         /// </summary>
         public InScreen(DesignerItem inputBlock, Connection newThis)
         {
@@ -65,11 +65,12 @@ namespace DalsaNex.Resources
             {
                 foreach (Connection connect in node.Connections)
                 {
-                    // Every input already named by a connection on this block is blocked, with no
-                    // exception for the connection being edited.
+                    // Every input already named by a connection into this block is blocked, with no
+                    // exception for the connection being edited. Links that start at this block,
+                    // as in InOutScreen, are skipped.
                     for (int i = 0; i < inputdgrid.Items.Count; i++)
                     {
-                        if (((BelviLia.Input)inputdgrid.Items[i]).Name == connect.InputName)
+                        if (connect.Source.ParentDesignerItem != InputBloxen && ((BelviLia.Input)inputdgrid.Items[i]).Name == connect.InputName)
                         {
                             Blacklist.Add(connect.InputName);
                         }
@@ -118,7 +119,7 @@ namespace DalsaNex.Resources
             {
                 // If the first input is blacklisted, no input is set and the window closes without
                 // a result, which ShowDialog reports as false.
-                if (!(Blacklist.Contains(((BelviLia.Input)inputdgrid.Items[0]).Name)))
+                if (inputdgrid.Items.Count > 0 && !(Blacklist.Contains(((BelviLia.Input)inputdgrid.Items[0]).Name)))
                 {
                     inputdgrid.SelectedIndex = 0;
                     SelectedInput = (BelviLia.Input)inputdgrid.SelectedItem;
