@@ -31,8 +31,8 @@ namespace DalsaNex.Resources
         public int nodeNum { get; set; }
         /// <summary>
         /// Adds the node and closes with DialogResult true. An empty number box gives node number
-        /// 0. Text that is not a number throws in Convert.ToInt16, and values outside the Int16
-        /// range throw OverflowException.
+        /// 0. Text that is not a number, or a value outside the Int16 range, leaves the dialog
+        /// open without adding a node.
         /// </summary>
         private void Button_Click(object sender, RoutedEventArgs e)
         {
@@ -41,7 +41,10 @@ namespace DalsaNex.Resources
             basic_settup MyManager = basic_settup.Instance;
             Node mynode = new Node();
           
-            mynode.NodeNumber = Convert.ToInt16(nodeNumber.Text);
+            short parsedNumber;
+            if (!short.TryParse(nodeNumber.Text, out parsedNumber))
+                return;
+            mynode.NodeNumber = parsedNumber;
             // Exposed so the caller can find the new node after the dialog closes.
             nodeNum = mynode.NodeNumber;
             mynode.Description = nodeDescription.Text;
