@@ -73,9 +73,9 @@ namespace DalsaNex.Resources
                 // the default "Offpage" text. Either way only an exact Text="..." match is
                 // replaced.
                 if (previousName != null && previousName != thisblock.OffPageName)
-                    newstring = reinstantiate.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newstring = reinstantiate.Replace("Text=\"" + DesignerItem.XamlLabelText(previousName) + "\"", "Text=\"" + DesignerItem.XamlLabelText(thisblock.OffPageName) + "\"");
                 else
-                    newstring = reinstantiate.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newstring = reinstantiate.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(thisblock.OffPageName) + "\"");
                 object newobject = XamlReader.Load(XmlReader.Create(new StringReader(newstring)));
                 thisblock.Content = newobject;
                 this.DialogResult = true;
@@ -93,9 +93,9 @@ namespace DalsaNex.Resources
                 string reinstantiate = XamlWriter.Save(thisblock.Content);
                 string newstring;
                 if (previousName != null && previousName != thisblock.OffPageName)
-                    newstring = reinstantiate.Replace("Text=\"" + previousName + "\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newstring = reinstantiate.Replace("Text=\"" + DesignerItem.XamlLabelText(previousName) + "\"", "Text=\"" + DesignerItem.XamlLabelText(thisblock.OffPageName) + "\"");
                 else
-                    newstring = reinstantiate.Replace("Text=\"Offpage\"", "Text=\"" + thisblock.OffPageName + "\"");
+                    newstring = reinstantiate.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(thisblock.OffPageName) + "\"");
                 object newobject = XamlReader.Load(XmlReader.Create(new StringReader(newstring)));
                 thisblock.Content = newobject;
                 this.DialogResult = true;
