@@ -20,8 +20,11 @@ namespace DalsaNex.Resources
 
         private void Button_Click(object sender, RoutedEventArgs e)
         {
-            // Non-numeric or out-of-range text throws here before the dialog result is set.
-            nodemanagerToUse.defaultOffset = Convert.ToInt32(offsetTB.Text);
+            // Non-numeric or out-of-range text leaves the dialog open without setting the dialog result.
+            int offset;
+            if (!int.TryParse(offsetTB.Text, out offset))
+                return;
+            nodemanagerToUse.defaultOffset = offset;
             this.DialogResult = true;
             this.Close();
         }
