@@ -86,7 +86,13 @@ namespace DalsaNex.Resources
 
         private void confChanges_Click(object sender, RoutedEventArgs e)
         {
-            newNum = Convert.ToInt16(blockNumtxtBox.Text);
+            short parsedNum;
+            if (!Int16.TryParse(blockNumtxtBox.Text, out parsedNum))
+            {
+                MessageBox.Show("Block number is not valid", "Value is not Valid", MessageBoxButton.OK);
+                return;
+            }
+            newNum = parsedNum;
             thisBlock.Inputs = temp;
             thisBlock.blockNumber = newNum;
             List<Connector> blockConnectors = new List<Connector>();
