@@ -323,7 +323,12 @@ namespace DalsaNex.Resources
                 listBoxVersions.SelectedIndex = idxFirstVer; // default to last
                     LoadAvailableFirmwareTargets();
                 // Defaults to the last compatible firmware in table key order. With no compatible
-                // row, firmList is empty and index -1 throws.
+                // row, the user is told and the dialog stays open.
+                if (firmList.Count == 0)
+                {
+                    MessageBox.Show("No compatible firmware found for this version.");
+                    return;
+                }
                 int idx = firmList.Count - 1;
                 selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[idx]][fVal]);
                 selectedMemoryMap = getMemMapfromBlockandFirm(selectedVersion, selectedFirmware);
@@ -337,6 +342,11 @@ namespace DalsaNex.Resources
             if (idxMmap == -1)
             {
                 LoadAvailableFirmwareTargets();
+                if (firmList.Count == 0)
+                {
+                    MessageBox.Show("No compatible firmware found for this version.");
+                    return;
+                }
                 int idx = firmList.Count - 1;
                 selectedFirmware = Convert.ToInt16(GlobalVariables.FirmwareCompatibilityTable[firmList[idx]][fVal]);
                 selectedMemoryMap = getMemMapfromBlockandFirm(selectedVersion, selectedFirmware);
@@ -362,6 +372,10 @@ namespace DalsaNex.Resources
             // start at opacity 0 in the XAML, so firmware choices stay hidden until a version is
             // picked.
             int t = listBoxVersions.SelectedIndex;
+            if (t == -1)
+            {
+                return;
+            }
             selectedVersion = m_verList[t];
             LoadAvailableFirmwareTargets();
             // Setting the index it already has changes nothing and raises no further
