@@ -261,7 +261,8 @@ namespace DalsaNex.Resources
                     watchGrid.Items.Remove(tmp);
                     sharedList.Remove(tmp);
 
-                    Conn.open();
+                    if (Conn != null)
+                        Conn.open();
                     continueReading = true;
                     theThread = new Thread(new ThreadStart(this.updateWatchValues));
                     theThread.Start();
@@ -280,10 +281,10 @@ namespace DalsaNex.Resources
         /// </summary>
         public void updateWatchValues() 
         {
-            // Runs on the background thread with no pause between passes. Only a TimeoutException
-            // ends the loop; any other exception abandons the current pass and the next one
-            // begins.
-            while (continueReading)
+            // Runs on the background thread with no pause between passes. Without a connection
+            // the loop ends at once. Only a TimeoutException ends the loop; any other exception
+            // abandons the current pass and the next one begins.
+            while (continueReading && Conn != null)
             {
                 try
                 {
