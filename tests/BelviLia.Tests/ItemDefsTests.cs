@@ -5,7 +5,7 @@ using Xunit;
 
 namespace BelviLia.Tests
 {
-    // Reads <bin>/ItemDefs, copied there from 002_DalsaNex/ItemDefs by the test project.
+    // Reads <bin>/ItemDefs, copied there from DalsaNex/ItemDefs by the test project.
     public class ItemDefsTests
     {
         [Fact]
