@@ -56,7 +56,7 @@ namespace DalsaNex
             {
                 // Defaults used when an options dialog is cancelled: inputs are reported,
                 // parameters are not, and the report is written anyway.
-                bool inp = false, par = true, all = false;
+                bool param = false, input = true, all = false;
 
                 if(!ParameterCopy)
                 {
@@ -66,7 +66,7 @@ namespace DalsaNex
                     {
                         // As in CompareFileandReadData, "Compare all" also reports the parameters.
                         all = compopt.all;
-                        inp = compopt.all;
+                        param = compopt.all;
                     }
                 }
                 else
@@ -75,11 +75,9 @@ namespace DalsaNex
                     bool? result = opt.ShowDialog();
                     if (result == true)
                     {
-                        // The dialog's parameters flag goes into inp and its inputs flag into par.
-                        // compareInputConnection takes these as (param, input), so each flag lands
-                        // in the parameter of the matching name.
-                        inp = opt.parameters;
-                        par = opt.inputs;
+                        // compareInputConnection takes the dialog's flags as (param, input).
+                        param = opt.parameters;
+                        input = opt.inputs;
                     }
                 }
 
@@ -193,7 +191,7 @@ namespace DalsaNex
                                 if (BlockSequenceCompOuts.Count <= 1 || !ParameterCopy)
                                 {
                                     List<string> ConnectionCompOuts = new List<string>();
-                                    ConnectionCompOuts = compareInputConnection(LocalBuff, CompBuff, LocalBlocklist, CompBlocklist, localnode, ParameterCopy, inp, par);
+                                    ConnectionCompOuts = compareInputConnection(LocalBuff, CompBuff, LocalBlocklist, CompBlocklist, localnode, ParameterCopy, param, input);
                                     foreach (string inputoutput in ConnectionCompOuts)
                                     {
                                         Outputstr.Add(inputoutput);
@@ -264,7 +262,7 @@ namespace DalsaNex
                         byte[] SystemParameters = systemParameters;
                         // This decoded name is not used below.
                         string name = Encoding.ASCII.GetString(BlockwareName);
-                        bool inp = false, par = true, all = false;
+                        bool param = false, input = true, all = false;
                         basic_settup basic = basic_settup.Instance;
                         DalsaNex.Resources.NodeSelectPage nodeSelect = new Resources.NodeSelectPage(basic.thisNodeManager);
 
@@ -292,10 +290,9 @@ namespace DalsaNex
                                 if (result == true)
                                 {
                                     all = compopt.all;
-                                    // Here inp follows the "all" option, so a full compare also
-                                    // turns on the parameter-side flag passed to
-                                    // compareInputConnection.
-                                    inp = compopt.all;
+                                    // Here param follows the "all" option, so a full compare also
+                                    // turns on the parameter flag passed to compareInputConnection.
+                                    param = compopt.all;
                                 }
                             }
                             else
@@ -304,8 +301,8 @@ namespace DalsaNex
                                 bool? result = opt.ShowDialog();
                                 if (result == true)
                                 {
-                                    inp = opt.parameters;
-                                    par = opt.inputs;
+                                    param = opt.parameters;
+                                    input = opt.inputs;
                                 }
                             }
 
@@ -357,7 +354,7 @@ namespace DalsaNex
                                     {
                                         List<string> ConnectionCompOuts = new List<string>();
 
-                                        ConnectionCompOuts = compareInputConnection(LocalBuff, CompBuff, LocalBlocklist, CompBlocklist, readnode, ParamCopy, inp, par);
+                                        ConnectionCompOuts = compareInputConnection(LocalBuff, CompBuff, LocalBlocklist, CompBlocklist, readnode, ParamCopy, param, input);
 
                                         foreach (string inputoutput in ConnectionCompOuts)
                                         {
