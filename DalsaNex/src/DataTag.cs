@@ -30,7 +30,7 @@ namespace DalsaNex
         private bool offpageable;
         private Int16 type;
         private string name, srcAddress;
-        private Dictionary<string, string> thitoinh;
+        private Dictionary<string, string> thingsToInheritMap;
 
         // Outputs Dictionary to populate DataTag properties
         public Dictionary<string, string> CompiledTag = new Dictionary<string, string>();
@@ -253,17 +253,17 @@ namespace DalsaNex
             {
                 // Created on first read and recreated after null is assigned, so the getter never
                 // returns null.
-                if (thitoinh == null)
+                if (thingsToInheritMap == null)
                 {
-                    thitoinh = new Dictionary<string, string>();
+                    thingsToInheritMap = new Dictionary<string, string>();
                 }
-                return thitoinh;
+                return thingsToInheritMap;
             }
             set
             {
-                if (thitoinh != value)
+                if (thingsToInheritMap != value)
                 {
-                    thitoinh = value;
+                    thingsToInheritMap = value;
                 }
             }
         }

@@ -83,18 +83,18 @@ namespace DalsaNex
 
         // Get the dragged block tile.
         string data = XamlWriter.Save(this.Content);
-        DragObject dataforadnro = new DragObject();
-        dataforadnro.Xaml = data;
+        DragObject dragData = new DragObject();
+        dragData.Xaml = data;
         VisualBlock blockPasser;
         // Inputs, outputs and their names are copied only when the serialized XAML mentions
         // VisualBlock; otherwise they stay null in the DragObject.
         if (data.Contains("VisualBlock"))
         {
           blockPasser = (VisualBlock)this.Content;
-          dataforadnro.Inputs = blockPasser.Inputs;
-          dataforadnro.Outputs = blockPasser.Outputs;
-          dataforadnro.InputNames = blockPasser.InputNames;
-          dataforadnro.OutputNames = blockPasser.OutputNames;
+          dragData.Inputs = blockPasser.Inputs;
+          dragData.Outputs = blockPasser.Outputs;
+          dragData.InputNames = blockPasser.InputNames;
+          dragData.OutputNames = blockPasser.OutputNames;
         }
         // Finally, let's get the blockbox and scale the blocktile.. 
         WrapPanel parent = VisualTreeHelper.GetParent(this) as WrapPanel;
@@ -104,13 +104,13 @@ namespace DalsaNex
           // Width takes 0.8 of the panel's item width and height 0.5, so a 100 x 60 slot gives an
           // 80 x 30 drop size.
           double shrinkFactor = 0.5;
-          dataforadnro.DesiredSize = new Size(parent.ItemWidth * (shrinkFactor + 0.3), parent.ItemHeight * shrinkFactor);
+          dragData.DesiredSize = new Size(parent.ItemWidth * (shrinkFactor + 0.3), parent.ItemHeight * shrinkFactor);
         }
 
         // No drag starts while the node manager has no Nodes collection.
         if (basic_settup.Instance.thisNodeManager.Nodes != null)
-          if (this != null && dataforadnro != null)//there is an object to drag
-            DragDrop.DoDragDrop(this, dataforadnro, DragDropEffects.Copy);
+          if (this != null && dragData != null)//there is an object to drag
+            DragDrop.DoDragDrop(this, dragData, DragDropEffects.Copy);
         e.Handled = true;
       }
     }

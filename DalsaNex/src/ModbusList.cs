@@ -155,8 +155,8 @@ namespace DalsaNex {
                                             refpath[0] = dciter.Node.ToString();
                                             refpath[1] = dt.localRemote;
                                             refpath[2] = vb.blockNumber.ToString();
-                                            int dacuuno = connOrigSource.Output.outputNumber + vb.Inputs.Count - 1;
-                                            refpath[3] = dacuuno.ToString();
+                                            int itemIndex = connOrigSource.Output.outputNumber + vb.Inputs.Count - 1;
+                                            refpath[3] = itemIndex.ToString();
 
                                             // The map is chosen by di.valType, not by
                                             // dt.valueType. A "register" tag whose valType is
@@ -191,8 +191,8 @@ namespace DalsaNex {
                                         refpath[0] = dciter.Node.ToString();
                                         refpath[1] = dt.localRemote;
                                         refpath[2] = vb.blockNumber.ToString();
-                                        int dacuuno = conn.Output.outputNumber + vb.Inputs.Count - 1;
-                                        refpath[3] = dacuuno.ToString();
+                                        int itemIndex = conn.Output.outputNumber + vb.Inputs.Count - 1;
+                                        refpath[3] = itemIndex.ToString();
                                         if(di.valType == "Bit") {
                                             modbusCoils.Add(adr, refpath);
                                         } else {
@@ -253,8 +253,8 @@ namespace DalsaNex {
                                             refpath[0] = dciter.Node.ToString();
                                             refpath[1] = at.localRemote;
                                             refpath[2] = vb.blockNumber.ToString();
-                                            int dacuuno = connOrigSource.Output.outputNumber + vb.Inputs.Count - 1;
-                                            refpath[3] = dacuuno.ToString();
+                                            int itemIndex = connOrigSource.Output.outputNumber + vb.Inputs.Count - 1;
+                                            refpath[3] = itemIndex.ToString();
                                             modbusCoils.Add(adr, refpath);
                                         } else if(connOrigSource.Source.ParentDesignerItem == di && conn.Sink.ParentDesignerItem.itemType == "Block" && conn.Input != null) {
                                             VisualBlock vb = (VisualBlock)conn.Sink.ParentDesignerItem.Content;
@@ -275,8 +275,8 @@ namespace DalsaNex {
                                         refpath[0] = dciter.Node.ToString();
                                         refpath[1] = at.localRemote;
                                         refpath[2] = vb.blockNumber.ToString();
-                                        int dacuuno = conn.Output.outputNumber + vb.Inputs.Count - 1;
-                                        refpath[3] = dacuuno.ToString();
+                                        int itemIndex = conn.Output.outputNumber + vb.Inputs.Count - 1;
+                                        refpath[3] = itemIndex.ToString();
                                         modbusCoils.Add(adr, refpath);
                                     } else if(conn.Source.ParentDesignerItem == di && conn.Sink.ParentDesignerItem.itemType == "Block" && conn.Input != null) {
                                         VisualBlock vb = (VisualBlock)conn.Sink.ParentDesignerItem.Content;

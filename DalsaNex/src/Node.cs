@@ -469,12 +469,12 @@ namespace DalsaNex
         /// </summary>
         public void findConfigInfo()
         {
-            string[] readconfThing = CompSet.CONFIG_INFO_FORMAT;
-            for (int j = 0; j < readconfThing.Length; j++)
+            string[] configInfoFormat = CompSet.CONFIG_INFO_FORMAT;
+            for (int j = 0; j < configInfoFormat.Length; j++)
             {
-                if (j < readconfThing.Length)
+                if (j < configInfoFormat.Length)
                 {
-                    switch (readconfThing[j])
+                    switch (configInfoFormat[j])
                     {
                         case "ConfigProductCode":
                             byte[] config_productcode = new byte[] { ConfigData[j * 2], ConfigData[j * 2 + 1] };
@@ -552,13 +552,13 @@ namespace DalsaNex
 
             // Each entry in CONFIG_INFO_FORMAT names one 16-bit word of ConfigData, so entry j
             // sits at byte offset j * 2. Example: entry 3 is bytes 6 and 7.
-            string[] readconfThing = CompSet.CONFIG_INFO_FORMAT;
+            string[] configInfoFormat = CompSet.CONFIG_INFO_FORMAT;
             int n = 0;
-            for (int j = 0; j < readconfThing.Length; j++)
+            for (int j = 0; j < configInfoFormat.Length; j++)
             {
-                if (j < readconfThing.Length)
+                if (j < configInfoFormat.Length)
                 {
-                    switch (readconfThing[j])
+                    switch (configInfoFormat[j])
                     {
                         // The CRC slot is zeroed and its offset remembered. The final checksum can
                         // only be written after every other field has been refreshed.

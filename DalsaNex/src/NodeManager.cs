@@ -918,7 +918,7 @@ namespace DalsaNex
                 if (root.Element("InheritanceManager") != null)
                 {
                     IEnumerable<XElement> relations = root.Element("InheritanceManager").Elements("Relation");
-                    Dictionary<string, List<string>> lisronin = new Dictionary<string, List<string>>();
+                    Dictionary<string, List<string>> relationsByAncestor = new Dictionary<string, List<string>>();
                     foreach (XElement relation in relations)
                     {
                         string ancestor = relation.Element("Ancestor").Value;
@@ -930,9 +930,9 @@ namespace DalsaNex
                         }
                         // Dictionary.Add throws on a duplicate ancestor name, so each ancestor may
                         // appear in only one Relation.
-                        lisronin.Add(ancestor, descendants);
+                        relationsByAncestor.Add(ancestor, descendants);
                     }
-                    inheritanceManager.setTempList(lisronin);
+                    inheritanceManager.setTempList(relationsByAncestor);
                 }
                 IEnumerable<XElement> nodeNums = root.Elements("Nodes").Elements("Node");
                 foreach (XElement node in nodeNums)
@@ -2294,9 +2294,9 @@ namespace DalsaNex
                             // aborts the whole transfer through SendErrorException, and the shared
                             // catch closes the connection and the progress bar.
                             IEnumerable<bool?> block1Success = conn.SendName(bwName);
-                            foreach (bool? succe in block1Success)
+                            foreach (bool? success in block1Success)
                             {
-                                if (succe == true)
+                                if (success == true)
                                 {
                                     lastBufferTransmitted = "BlockwareNameSent";
                                     bar.update(2);
@@ -2320,9 +2320,9 @@ namespace DalsaNex
                                     bar.update(3);
                                     byte[] blockseq = buf.getBlockFuncSequence();
                                     IEnumerable<bool?> sendBlockFunc = conn.SendBlockFunctionSequence(blockseq);
-                                    foreach (bool? succe in sendBlockFunc)
+                                    foreach (bool? success in sendBlockFunc)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Block Sequence Sent";
                                             bar.update(4);
@@ -2335,9 +2335,9 @@ namespace DalsaNex
                                     }
                                     byte[] anaret = buf.getAnalogReten();
                                     IEnumerable<bool?> aR = conn.SendAnalogRetentive(anaret);
-                                    foreach (bool? succe in aR)
+                                    foreach (bool? success in aR)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Analog Retentive values Sent";
                                             bar.update(5);
@@ -2350,9 +2350,9 @@ namespace DalsaNex
                                     }
                                     byte[] discRet = buf.getDiscreteReten();
                                     IEnumerable<bool?> dR = conn.SendDiscreteRetentive(discRet);
-                                    foreach (bool? succe in dR)
+                                    foreach (bool? success in dR)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Discrete Retentive values Sent";
                                             bar.update(6);
@@ -2365,9 +2365,9 @@ namespace DalsaNex
                                     }
                                     byte[] anav = buf.getAnalogRetVol();
                                     IEnumerable<bool?> aV = conn.SendAnalogRetVol(anav);
-                                    foreach (bool? succe in aV)
+                                    foreach (bool? success in aV)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Analog Retentive Volatile values sent";
                                             bar.update(7);
@@ -2380,9 +2380,9 @@ namespace DalsaNex
                                     }
                                     byte[] discV = buf.getDiscreteRetVol();
                                     IEnumerable<bool?> dV = conn.SendDiscreteRetVol(discV);
-                                    foreach (bool? succe in dV)
+                                    foreach (bool? success in dV)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Discrete Retentive Volatile values sent";
                                             bar.update(8);
@@ -2395,9 +2395,9 @@ namespace DalsaNex
                                     }
                                     byte[] remStart = buf.getRemoteAnaStart();
                                     IEnumerable<bool?> remAna = conn.SendRemAnaStart(remStart);
-                                    foreach (bool? succe in remAna)
+                                    foreach (bool? success in remAna)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Remote Analog Start values sent";
                                             bar.update(9);
@@ -2410,9 +2410,9 @@ namespace DalsaNex
                                     }
                                     byte[] remDis = buf.getRemoteDisStart();
                                     IEnumerable<bool?> remDic = conn.SendRemDisStart(remDis);
-                                    foreach (bool? succe in remDic)
+                                    foreach (bool? success in remDic)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Remote Discrete Start values sent";
                                             bar.update(10);
@@ -2425,9 +2425,9 @@ namespace DalsaNex
                                     }
                                     byte[] anabl = buf.getanaBrdLst();
                                     IEnumerable<bool?> anaB = conn.SendAnaBroadcast(anabl);
-                                    foreach (bool? succe in anaB)
+                                    foreach (bool? success in anaB)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Analog Broadcast List values sent";
                                             bar.update(11);
@@ -2440,9 +2440,9 @@ namespace DalsaNex
                                     }
                                     byte[] discbl = buf.getdisBrdLst();
                                     IEnumerable<bool?> disB = conn.SendDisBroadcast(discbl);
-                                    foreach (bool? succe in disB)
+                                    foreach (bool? success in disB)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Discrete Broadcast List values sent";
                                             bar.update(12);
@@ -2455,9 +2455,9 @@ namespace DalsaNex
                                     }
                                     byte[] sysparam = buf.getSysParam();
                                     IEnumerable<bool?> sp = conn.SendSysParam(sysparam);
-                                    foreach (bool? succe in sp)
+                                    foreach (bool? success in sp)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "System Parameters sent";
                                             bar.update(13);
@@ -2470,9 +2470,9 @@ namespace DalsaNex
                                     }
                                     byte[] inputCon = buf.getInputConnections();
                                     IEnumerable<bool?> inCon = conn.SendInputConnections(inputCon);
-                                    foreach (bool? succe in inCon)
+                                    foreach (bool? success in inCon)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Input Connections values Sent";
                                             bar.update(14);
@@ -2485,9 +2485,9 @@ namespace DalsaNex
                                     }
                                     byte[] modbusRegist = buf.getModbusRegisters();
                                     IEnumerable<bool?> modReg = conn.SendModbusRegisters(modbusRegist);
-                                    foreach (bool? succe in modReg)
+                                    foreach (bool? success in modReg)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Modbus Registers Sent";
                                             bar.update(15);
@@ -2500,9 +2500,9 @@ namespace DalsaNex
                                     }
                                     byte[] modbusCoil = buf.getModbusCoils();
                                     IEnumerable<bool?> modCoil = conn.SendModbusCoils(modbusCoil);
-                                    foreach (bool? succe in modCoil)
+                                    foreach (bool? success in modCoil)
                                     {
-                                        if (succe == true)
+                                        if (success == true)
                                         {
                                             lastBufferTransmitted = "Modbus Coils Sent";
                                             bar.update(16);

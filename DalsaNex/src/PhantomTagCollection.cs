@@ -409,12 +409,12 @@ namespace DalsaNex
                                 // The channel stays 0 if the block has no channel input. The
                                 // channel value must be from 1 to 24 for the indexes below to
                                 // exist. Convert.ToInt16 throws on text that is not a number.
-                                int curChann5 = 0;
+                                int channel = 0;
                                 foreach (BelviLia.Input localIn in content.Inputs)
                                 {
                                     if (localIn.Name == "bInChannelDI")
                                     {
-                                        curChann5 = Convert.ToInt16(localIn.Value);
+                                        channel = Convert.ToInt16(localIn.Value);
                                     }
                                 }
                                 List<Connector> connList = new List<Connector>();
@@ -442,8 +442,8 @@ namespace DalsaNex
                                                     // Both the false and true tags of the channel get
                                                     // the same label. For example, channel 3 writes to
                                                     // indexes 4 and 5.
-                                                    this.NodedDins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
-                                                    this.NodedDins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedDins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedDins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
                                                 }
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "AlarmTagFlag")
                                                 {
@@ -457,13 +457,13 @@ namespace DalsaNex
                                                         // Digital and alarm labels carry on/off state text,
                                                         // so the range, display and digit fields are passed
                                                         // empty.
-                                                        this.NodedDins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedDins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedDins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedDins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                     else
                                                     {
-                                                        this.NodedDins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedDins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");                                                        
+                                                        this.NodedDins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedDins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");                                                        
                                                     }
                                                 }
                                             }
@@ -477,12 +477,12 @@ namespace DalsaNex
                             {
                                 // The channel must be from 1 to 10 for the relay output indexes to
                                 // exist.
-                                int curChann5 = 0;
+                                int channel = 0;
                                 foreach (BelviLia.Input localIn in content.Inputs)
                                 {
                                     if (localIn.Name == "bInChannelDO")
                                     {
-                                        curChann5 = Convert.ToInt16(localIn.Value);
+                                        channel = Convert.ToInt16(localIn.Value);
                                     }
                                 }
                                 List<Connector> connList = new List<Connector>();
@@ -504,20 +504,20 @@ namespace DalsaNex
                                             {
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "DataTagFlag")
                                                 {
-                                                    this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
-                                                    this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.dt.OnState, _newDt.Sink.ParentDesignerItem.dt.OffState, "", "", "", _newDt.Sink.ParentDesignerItem.dt.scaling);
                                                 }
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "AlarmTagFlag")
                                                 {
                                                     if (_newDt.Sink.ParentDesignerItem.at.dataDescription != null && _newDt.Sink.ParentDesignerItem.at.dataDescription != "")
                                                     {
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                     else
                                                     {
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                 }
                                             }
@@ -528,7 +528,7 @@ namespace DalsaNex
                                 // looks upstream instead, at what drives the command input. Only
                                 // the first tag of the pair is checked, because both tags are
                                 // always set together.
-                                if (this.NodedRouts[myNode][(2 * curChann5) - 2].LabelSet == false)
+                                if (this.NodedRouts[myNode][(2 * channel) - 2].LabelSet == false)
                                 {
                                     foreach (Connector b in connList)
                                     {
@@ -554,8 +554,8 @@ namespace DalsaNex
                                                     // here, so at most one branch sets the label.
                                                     if (_newDt.itemType == "DataTagFlag")
                                                     {
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, "", "", "", "", _newDt.dt.OnState, _newDt.dt.OffState, "", "", "", _newDt.dt.scaling);
-                                                        this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, "", "", "", "", _newDt.dt.OnState, _newDt.dt.OffState, "", "", "", _newDt.dt.scaling);
+                                                        this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, "", "", "", "", _newDt.dt.OnState, _newDt.dt.OffState, "", "", "", _newDt.dt.scaling);
+                                                        this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, "", "", "", "", _newDt.dt.OnState, _newDt.dt.OffState, "", "", "", _newDt.dt.scaling);
                                                     }
                                                     else if (_newDt.itemType == "AlarmTagFlag")
                                                     {
@@ -564,13 +564,13 @@ namespace DalsaNex
                                                         // otherwise dataLabel is used.
                                                         if (_newDt.at.dataDescription != null && _newDt.at.dataDescription != "")
                                                         {
-                                                            this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
-                                                            this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
                                                         }
                                                         else
                                                         {
-                                                            this.NodedRouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
-                                                            this.NodedRouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedRouts[myNode][(2 * channel) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedRouts[myNode][(2 * channel) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
                                                         }
                                                     }
                                                 }
@@ -585,12 +585,12 @@ namespace DalsaNex
                             {
                                 // The channel must be from 1 to 8 for the analog input indexes to
                                 // exist.
-                                int curChann5 = 0;
+                                int channel = 0;
                                 foreach (BelviLia.Input localIn in content.Inputs)
                                 {
                                     if (localIn.Name == "bInChannelAI")
                                     {
-                                        curChann5 = Convert.ToInt16(localIn.Value);
+                                        channel = Convert.ToInt16(localIn.Value);
                                     }
                                 }
                                 List<Connector> connList = new List<Connector>();
@@ -613,8 +613,8 @@ namespace DalsaNex
                                                 // state fields are left empty.
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "DataTagFlag")
                                                 {
-                                                    this.NodedAins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo,"","", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
-                                                    this.NodedAins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo,"","", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedAins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo,"","", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedAins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo,"","", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
                                                 }
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "AlarmTagFlag")
                                                 {
@@ -622,13 +622,13 @@ namespace DalsaNex
                                                     // a digital one, with state text and no range data.
                                                     if (_newDt.Sink.ParentDesignerItem.at.dataDescription != null && _newDt.Sink.ParentDesignerItem.at.dataDescription != "")
                                                     {
-                                                        this.NodedAins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedAins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                     else
                                                     {
-                                                        this.NodedAins[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedAins[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");                                                        
+                                                        this.NodedAins[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAins[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");                                                        
                                                     }
                                                 }
                                             }
@@ -643,12 +643,12 @@ namespace DalsaNex
                             {
                                 // The channel must be from 1 to 3 for the analog output indexes to
                                 // exist.
-                                int curChann5 = 0;
+                                int channel = 0;
                                 foreach (BelviLia.Input localIn in content.Inputs)
                                 {
                                     if (localIn.Name == "bInChannelAO")
                                     {
-                                        curChann5 = Convert.ToInt16(localIn.Value);
+                                        channel = Convert.ToInt16(localIn.Value);
                                     }
                                 }
                                 List<Connector> connList = new List<Connector>();
@@ -672,20 +672,20 @@ namespace DalsaNex
                                                     // Copies the full analog description, including
                                                     // ranges, digits, units and scaling, onto both tags
                                                     // of the channel.
-                                                    this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo, "", "", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
-                                                    this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo, "", "", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo, "", "", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
+                                                    this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.dt.dataDescription, _newDt.Sink.ParentDesignerItem.dt.dataLabel, _newDt.Sink.ParentDesignerItem.dt.dataFrom, _newDt.Sink.ParentDesignerItem.dt.dataTo, _newDt.Sink.ParentDesignerItem.dt.displayFrom, _newDt.Sink.ParentDesignerItem.dt.displayTo, "", "", _newDt.Sink.ParentDesignerItem.dt.digitsbeforeDP, _newDt.Sink.ParentDesignerItem.dt.digitsafterDP, _newDt.Sink.ParentDesignerItem.dt.Units, _newDt.Sink.ParentDesignerItem.dt.scaling);
                                                 }
                                                 if (_newDt.Sink.ParentDesignerItem.itemType == "AlarmTagFlag")
                                                 {
                                                     if (_newDt.Sink.ParentDesignerItem.at.dataDescription != null && _newDt.Sink.ParentDesignerItem.at.dataDescription != "")
                                                     {
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataDescription, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                     else
                                                     {
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
+                                                        this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.Sink.ParentDesignerItem.at.dataDescription, _newDt.Sink.ParentDesignerItem.at.dataLabel, "", "", "", "", _newDt.Sink.ParentDesignerItem.at.onState, _newDt.Sink.ParentDesignerItem.at.offState, "", "", "", "Scale to Integer");
                                                     }
                                                 }
                                             }
@@ -694,7 +694,7 @@ namespace DalsaNex
                                 }
 
                                 //if LabelSet is false, look for a wire connection                                
-                                if (this.NodedAouts[myNode][(2 * curChann5) - 2].LabelSet == false)
+                                if (this.NodedAouts[myNode][(2 * channel) - 2].LabelSet == false)
                                 {
                                     foreach (Connector b in connList)
                                     {
@@ -719,8 +719,8 @@ namespace DalsaNex
                                                     {
                                                         // An upstream data tag supplies the full analog
                                                         // label, the same as the downstream case.
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, _newDt.dt.dataFrom, _newDt.dt.dataTo, _newDt.dt.displayFrom, _newDt.dt.displayTo, "", "", _newDt.dt.digitsbeforeDP, _newDt.dt.digitsafterDP, _newDt.dt.Units, _newDt.dt.scaling);
-                                                        this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, _newDt.dt.dataFrom, _newDt.dt.dataTo, _newDt.dt.displayFrom, _newDt.dt.displayTo, "", "", _newDt.dt.digitsbeforeDP, _newDt.dt.digitsafterDP, _newDt.dt.Units, _newDt.dt.scaling);
+                                                        this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, _newDt.dt.dataFrom, _newDt.dt.dataTo, _newDt.dt.displayFrom, _newDt.dt.displayTo, "", "", _newDt.dt.digitsbeforeDP, _newDt.dt.digitsafterDP, _newDt.dt.Units, _newDt.dt.scaling);
+                                                        this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.dt.dataDescription, _newDt.dt.dataLabel, _newDt.dt.dataFrom, _newDt.dt.dataTo, _newDt.dt.displayFrom, _newDt.dt.displayTo, "", "", _newDt.dt.digitsbeforeDP, _newDt.dt.digitsafterDP, _newDt.dt.Units, _newDt.dt.scaling);
                                                     }
                                                     else if (_newDt.itemType == "AlarmTagFlag")
                                                     {
@@ -728,13 +728,13 @@ namespace DalsaNex
                                                         // if present, otherwise dataLabel.
                                                         if (_newDt.at.dataDescription != null && _newDt.at.dataDescription != "")
                                                         {
-                                                            this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
-                                                            this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataDescription, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
                                                         }
                                                         else
                                                         {
-                                                            this.NodedAouts[myNode][(2 * curChann5) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
-                                                            this.NodedAouts[myNode][(2 * curChann5) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedAouts[myNode][(2 * channel) - 2].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
+                                                            this.NodedAouts[myNode][(2 * channel) - 1].setLabel(_newDt.at.dataDescription, _newDt.at.dataLabel, "", "", "", "", _newDt.at.onState, _newDt.at.offState, "", "", "", "Scale to Integer");
                                                         }
                                                     }
                                                 }

@@ -704,8 +704,8 @@ namespace DalsaNex
         private void openBlockware_Click(object sender, RoutedEventArgs e)
         {
             // Same as using this window when only one basic_settup exists.
-            basic_settup swo = basic_settup.Instance;
-            swo.thisNodeManager.openBlockwareVersion(); // open the blockware dialog screen
+            basic_settup mainWindow = basic_settup.Instance;
+            mainWindow.thisNodeManager.openBlockwareVersion(); // open the blockware dialog screen
         }
 
         /// <summary>

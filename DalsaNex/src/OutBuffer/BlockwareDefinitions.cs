@@ -13,7 +13,7 @@ namespace DalsaNex.OutBuffer
     /// </summary>
     public class BlockwareDefinitions
     {
-        public Node NODEEEE;
+        public Node node;
 
         public List<byte> InputConnections = new List<byte>();
         public List<string> InputConnectionsPrintOut = new List<string>();
@@ -47,7 +47,7 @@ namespace DalsaNex.OutBuffer
         basic_settup bas = basic_settup.Instance;
         public BlockwareDefinitions(Dictionary<int, Node> allNodes, Node thisNode)
         {
-            NODEEEE = thisNode;
+            node = thisNode;
             usedBlockStorage = thisNode.BlockStorageTotal;
             usedRetentiveStorage = thisNode.BlockRetStorageTotal;
             // The function sequence and retentive lists depend only on this node and are built
@@ -99,8 +99,8 @@ namespace DalsaNex.OutBuffer
             List<string> fullLines = new List<string>();
             List<string> shortLines = new List<string>();
 
-            fullLines.Add("Node : " + NODEEEE.NodeNumber);
-            shortLines.Add("Node : " + NODEEEE.NodeNumber);
+            fullLines.Add("Node : " + node.NodeNumber);
+            shortLines.Add("Node : " + node.NodeNumber);
 
             fullLines.Add("Blocks | Max : " + BelviLia.GlobalVariables.MAX_NUM_BLOCKS);
             shortLines.Add("Blocks | Max : " + BelviLia.GlobalVariables.MAX_NUM_BLOCKS);

@@ -90,8 +90,8 @@ namespace DalsaNex.Resources
             // The CRC is shown in hex with no leading zeros. For example, 0x00AF is shown as
             // "0xAF".
             ushort tagcrc = dtList.constructTagCRC(check);
-            string blor = "0x" + tagcrc.ToString("X");
-            calcTagCrc.Content = blor;
+            string tagCRCText = "0x" + tagcrc.ToString("X");
+            calcTagCrc.Content = tagCRCText;
         }
 
         /// <summary>
@@ -171,8 +171,8 @@ namespace DalsaNex.Resources
                 GlobalVariables.IsNewStyleAlarmTags = 0;
             }
             ushort tagcrc = dtList.constructTagCRC(check);
-            string blor = "0x" + tagcrc.ToString("X");
-            calcTagCrc.Content = blor;
+            string tagCRCText = "0x" + tagcrc.ToString("X");
+            calcTagCrc.Content = tagCRCText;
         }
     }
 }

@@ -644,8 +644,8 @@ namespace DalsaNex.Resources
                         else
                             output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
 
-                        object yournewblockobj = XamlReader.Load(XmlReader.Create(new StringReader(output)));
-                        item.Content = yournewblockobj;
+                        object newContent = XamlReader.Load(XmlReader.Create(new StringReader(output)));
+                        item.Content = newContent;
                     }
                     else
                     {
@@ -659,8 +659,8 @@ namespace DalsaNex.Resources
                         else
                             output = XamlBlock.Replace("Text=\"Offpage\"", "Text=\"" + DesignerItem.XamlLabelText(item.OffPageName) + "\"");
 
-                        object yournewblockobj = XamlReader.Load(XmlReader.Create(new StringReader(output)));
-                        item.Content = yournewblockobj;
+                        object newContent = XamlReader.Load(XmlReader.Create(new StringReader(output)));
+                        item.Content = newContent;
                     }
 
                     //recalculate the size
