@@ -24,46 +24,46 @@ namespace BelviLia
         /// </summary>
         const int _ExtraRegAdjust = -400001;                //For subtracting 400001 from an address
 
-        const byte _FuncReadCoils = (byte)1;
-        const byte _FuncReadRegs = (byte)3;
-        const byte _FuncWriteCoil = (byte)5;
-        const byte _FuncWriteReg = (byte)6;
-        const byte _FuncWriteCoils = (byte)15;
-        const byte _FuncWriteRegs = (byte)16;
-        const byte _FuncEnConfigMode = (byte)0x2F;
-        const byte _FuncSendConfigInfo = (byte)0x30;
-        const byte _FuncSendBlockwareName = (byte)0x31;
-        const byte _FuncSendBlockInfo = (byte)0x32;
-        const byte _FuncSendModbusRegisters = (byte)0x33;
-        const byte _FuncSendModbusCoils = (byte)0x34;
-        const byte _FuncSendAnalogRetentive = (byte)0x35;
-        const byte _FuncSendDiscreteRetentive = (byte)0x36;
-        const byte _FuncSendInputConnections = (byte)0x37;
-        const byte _FuncSendAnalogRetenVolat = (byte)0x38;
-        const byte _FuncSendDiscreteRetenVolat = (byte)0x39;
-        const byte _FuncSendAnalogBroadcastList = (byte)0x49;
-        const byte _FuncSendDiscreteBroadcastList = (byte)0x4A;
-        const byte _FuncSendRemoteAnalogNodeStartOffsets = (byte)0x4B;
-        const byte _FuncSendRemoteDiscreteNodeStartOffsets = (byte)0x4C;
-        const byte _FuncSendSystemParameters = (byte)0x4D;
-        const byte _FuncWriteParamReg = (byte)0x4E;
-        const byte _FuncWriteParamCoil = (byte)0x4F;
-        const byte _FuncReceiveConfigInfo = (byte)0x3A;
-        const byte _FuncReceiveBlockwareName = (byte)0x3B;
-        const byte _FuncReceiveBlockInfo = (byte)0x3C;
-        const byte _FuncReceiveModbusRegisters = (byte)0x3D;
-        const byte _FuncReceiveModbusCoils = (byte)0x3E;
-        const byte _FuncReceiveAnalogRetentive = (byte)0x3F;
-        const byte _FuncReceiveDiscreteRetentive = (byte)0x40;
-        const byte _FuncReceiveInputConnections = (byte)0x41;
-        const byte _FuncReceiveAnalogRetenVolat = (byte)0x42;
-        const byte _FuncReceiveDiscreteRetenVolat = (byte)0x43;
-        const byte _FuncReceiveAnalogBroadcastList = (byte)0x44;
-        const byte _FuncReceiveDiscreteBroadcastList = (byte)0x45;
-        const byte _FuncReceiveRemoteAnalogNodeStartOffsets = (byte)0x46;
-        const byte _FuncReceiveRemoteDiscreteNodeStartOffsets = (byte)0x47;
-        const byte _FuncReceiveSystemParameters = (byte)0x48;
-        const byte _FuncClConfigMode = (byte)0x2E;
+        const byte _FuncReadCoils = 1;
+        const byte _FuncReadRegs = 3;
+        const byte _FuncWriteCoil = 5;
+        const byte _FuncWriteReg = 6;
+        const byte _FuncWriteCoils = 15;
+        const byte _FuncWriteRegs = 16;
+        const byte _FuncEnConfigMode = 0x2F;
+        const byte _FuncSendConfigInfo = 0x30;
+        const byte _FuncSendBlockwareName = 0x31;
+        const byte _FuncSendBlockInfo = 0x32;
+        const byte _FuncSendModbusRegisters = 0x33;
+        const byte _FuncSendModbusCoils = 0x34;
+        const byte _FuncSendAnalogRetentive = 0x35;
+        const byte _FuncSendDiscreteRetentive = 0x36;
+        const byte _FuncSendInputConnections = 0x37;
+        const byte _FuncSendAnalogRetenVolat = 0x38;
+        const byte _FuncSendDiscreteRetenVolat = 0x39;
+        const byte _FuncSendAnalogBroadcastList = 0x49;
+        const byte _FuncSendDiscreteBroadcastList = 0x4A;
+        const byte _FuncSendRemoteAnalogNodeStartOffsets = 0x4B;
+        const byte _FuncSendRemoteDiscreteNodeStartOffsets = 0x4C;
+        const byte _FuncSendSystemParameters = 0x4D;
+        const byte _FuncWriteParamReg = 0x4E;
+        const byte _FuncWriteParamCoil = 0x4F;
+        const byte _FuncReceiveConfigInfo = 0x3A;
+        const byte _FuncReceiveBlockwareName = 0x3B;
+        const byte _FuncReceiveBlockInfo = 0x3C;
+        const byte _FuncReceiveModbusRegisters = 0x3D;
+        const byte _FuncReceiveModbusCoils = 0x3E;
+        const byte _FuncReceiveAnalogRetentive = 0x3F;
+        const byte _FuncReceiveDiscreteRetentive = 0x40;
+        const byte _FuncReceiveInputConnections = 0x41;
+        const byte _FuncReceiveAnalogRetenVolat = 0x42;
+        const byte _FuncReceiveDiscreteRetenVolat = 0x43;
+        const byte _FuncReceiveAnalogBroadcastList = 0x44;
+        const byte _FuncReceiveDiscreteBroadcastList = 0x45;
+        const byte _FuncReceiveRemoteAnalogNodeStartOffsets = 0x46;
+        const byte _FuncReceiveRemoteDiscreteNodeStartOffsets = 0x47;
+        const byte _FuncReceiveSystemParameters = 0x48;
+        const byte _FuncClConfigMode = 0x2E;
         const int _nMinAdd = 0;
         const int _nMaxAdd = 0xffff;
 
@@ -1175,7 +1175,7 @@ namespace BelviLia
                     #region Error check
                     // An exception reply has the high bit set on the function code. retbuf[1] then
                     // holds the exception code.
-                    if (retbuf[0] > (byte)(128))  //If negative response
+                    if (retbuf[0] > 128)  //If negative response
                         throw new ModBusException(retbuf[1]);
                     #endregion
 
@@ -1245,7 +1245,7 @@ namespace BelviLia
                 byte[] retbuf = null;
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 // Element 0 is the function code and element 1 is the byte count. The coil bytes
@@ -1303,7 +1303,7 @@ namespace BelviLia
                 byte[] retbuf = null;
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 retValue = 1;
@@ -1345,7 +1345,7 @@ namespace BelviLia
 
                 byte[] retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
                 // retbuf[3] and retbuf[4] are the quantity echoed high byte first, so only the low
                 // byte is compared. A count of 256 or more can never match.
@@ -1426,7 +1426,7 @@ namespace BelviLia
                     }
                     else
                     {
-                        ModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2((ushort)122));
+                        ModbusReqBuf.AddRange(Helper.CvtUInt16ToByte2(122));
                         messageRegCountForSize = 122;
                     }
                     // The address moves on by a full block. Only the last block can be shorter, so
@@ -1443,7 +1443,7 @@ namespace BelviLia
 
                     SerRespBuf = ConvertFromAscii(SerialBuf);
 
-                    if (SerRespBuf[0] > (byte)(128))  //If negative response
+                    if (SerRespBuf[0] > 128)  //If negative response
                         throw new ModBusException(SerRespBuf[1]);
                     //check framing
 
@@ -1510,7 +1510,7 @@ namespace BelviLia
 
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 if (retbuf[3] == ModbusReqBuf[3] && retbuf[4] == ModbusReqBuf[4])
@@ -1554,7 +1554,7 @@ namespace BelviLia
                 byte[] retbuf = null;
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 if ((retbuf[3] == ModbusReqBuf[3]) && (retbuf[4] == ModbusReqBuf[4]))
@@ -1600,7 +1600,7 @@ namespace BelviLia
 
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 retValue = 1;
@@ -1649,7 +1649,7 @@ namespace BelviLia
 
                 retbuf = ConvertFromAscii(SerialBuf);
 
-                if (retbuf[0] > (byte)(128))  //If negative response
+                if (retbuf[0] > 128)  //If negative response
                     throw new ModBusException(retbuf[1]);
 
                 // The reply must echo the function code, start address and the high byte of the

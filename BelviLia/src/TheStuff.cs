@@ -306,7 +306,7 @@ namespace BelviLia
                 for (UInt32 i = 0; i < ftdNumDevs; i++)
                 {
                     FtDeviceListInfoNode deviceInfoNode = new FtDeviceListInfoNode();
-                    ftStatus = FT_GetDeviceInfoDetail((UInt32)i, out deviceInfoNode.Flags,
+                    ftStatus = FT_GetDeviceInfoDetail(i, out deviceInfoNode.Flags,
                                                    out deviceInfoNode.Type,
                                                    out deviceInfoNode.ID,
                                                    out deviceInfoNode.LocId,

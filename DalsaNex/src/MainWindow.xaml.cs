@@ -14,7 +14,7 @@ namespace DalsaNex
         {
             // Owner must be set before the window is shown for CenterOwner to place it over the
             // setup window.
-            basic_settup bs = basic_settup.Instance as basic_settup;
+            basic_settup bs = basic_settup.Instance;
             Owner = bs;
             // Centres this window over its owner and keeps it above the owner.
             WindowStartupLocation = WindowStartupLocation.CenterOwner;

@@ -1281,7 +1281,6 @@ namespace DalsaNex
                     BelviLia.CompareVariables.LoadedItemSet = BelviLia.MIRINIAItemDef.GetMemAdjustedItemDef(Convert.ToInt16(BelviLia.CompareVariables.BlockwareVersion), mmset.MemModifier.GetMemMap(Convert.ToInt16(BelviLia.GlobalVariables.FirmwareCompatibilityTable[mmset.SelectedCombo][memoryIndex])));
                     BelviLia.CompareVariables.LoadedItemSet.FIRMWARE_MAJOR_VERSION = Convert.ToInt16(BelviLia.GlobalVariables.FirmwareCompatibilityTable[mmset.SelectedCombo][firmwareIndex]);
                     BelviLia.CompareVariables.FIRMWARE_MAJOR_VERSION = Convert.ToInt16(BelviLia.GlobalVariables.FirmwareCompatibilityTable[mmset.SelectedCombo][firmwareIndex]);
-                    ObservableCollection<VisualBlock> bloxes = new ObservableCollection<VisualBlock>();
                     foreach (int i in Nodes.Keys)
                     {
                         runReadErrorCheck(Nodes[i], true);
@@ -1351,7 +1350,6 @@ namespace DalsaNex
                     BelviLia.CompareVariables.LoadedItemSet = BelviLia.MIRINIAItemDef.GetMemAdjustedItemDef(svf.SelectedVersion, svf.MemModifier.GetMemMap(svf.SelectedMemoryMap));
                     BelviLia.CompareVariables.LoadedItemSet.FIRMWARE_MAJOR_VERSION = svf.SelectedFirmware;
                     BelviLia.CompareVariables.FIRMWARE_MAJOR_VERSION = svf.SelectedFirmware;
-                    ObservableCollection<VisualBlock> bloxes = new ObservableCollection<VisualBlock>();
                     foreach (int i in Nodes.Keys)
                     {
                         runReadErrorCheck(Nodes[i], true);
@@ -1710,7 +1708,6 @@ namespace DalsaNex
                     // The connection is closed before the CRC check, so a failed check does not
                     // need a separate close.
                     dMIRINIA.Close();
-                    CRC16 fakeForStatic = new CRC16();
                     bool allGood = DalsaNex.InBuffer.InCRC.compareCRC(config, blkname, blockseq, discRet, discRetV, anaRet, anaRetV, inputconnections,
                                                         modbusRegisters, modbusCoils, anaBroadcastList, discBroadcastList, remotea, remoted, sys, BelviLia.GlobalVariables.LoadedItemSet);
                     pBar.Close();
@@ -1786,7 +1783,6 @@ namespace DalsaNex
                     dMIRINIA.RecieveSysParam(out sys, BelviLia.GlobalVariables.LoadedItemSet);
                     pBar.update(15);
                     dMIRINIA.Close();
-                    CRC16 fakeForStatic = new CRC16();
                     bool allGood = DalsaNex.InBuffer.InCRC.compareCRC(config, blkname, blockseq, discRet, discRetV, anaRet, anaRetV, inputconnections,
                                                         modbusRegisters, modbusCoils, anaBroadcastList, discBroadcastList, remotea, remoted, sys, BelviLia.GlobalVariables.LoadedItemSet);
                     pBar.Close();
@@ -1863,7 +1859,6 @@ namespace DalsaNex
                     dMIRINIA.RecieveSysParam(out sys, CompSet);
                     pBar.update(15);
                     dMIRINIA.Close();
-                    CRC16 fakeForStatic = new CRC16();
                     bool allGood = DalsaNex.InBuffer.InCRC.compareCRC(config, blkname, blockseq, discRet, discRetV, anaRet, anaRetV, inputconnections,
                                                         modbusRegisters, modbusCoils, anaBroadcastList, discBroadcastList, remotea, remoted, sys, CompSet);
                     pBar.Close();
