@@ -256,11 +256,11 @@ namespace BelviLia
         /// </summary>
         private int ReadNodeNum()
         {
-            int nodeBothRead = this.MBConnection.ReadRegister(_nMIRINIANodeNumber);
-            ushort nodebothreadConv = Convert.ToUInt16(nodeBothRead);
-            byte nodeThin = (byte)(nodebothreadConv>>8);
-            int nodeNumRet = Convert.ToInt16(nodeThin);
-            return nodeNumRet;
+            int nodeRegister = this.MBConnection.ReadRegister(_nMIRINIANodeNumber);
+            ushort nodeWord = Convert.ToUInt16(nodeRegister);
+            byte nodeByte = (byte)(nodeWord>>8);
+            int nodeNumber = Convert.ToInt16(nodeByte);
+            return nodeNumber;
         }
 
         /// <summary>

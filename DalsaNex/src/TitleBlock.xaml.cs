@@ -49,7 +49,7 @@ namespace DalsaNex
 				
                 if (GlobalVariables.FileName != null)
                 {
-                    // The path is split on backslashes. "C:\Jobs\A\x.mirinia" gives the file "x.mirinia"
+                    // The path is split on backslashes. "C:\Jobs\A\x.pfsc" gives the file "x.pfsc"
                     // and the folder "C:\Jobs\A". A path with no backslash leaves the folder
                     // empty.
                     string[] SplitFilePath = GlobalVariables.FileName.Split(new Char[] { '\\' });
@@ -97,7 +97,7 @@ namespace DalsaNex
             {
                 string[] SplitFilePath = GlobalVariables.FileName.Split(new Char[] { '\\' });
                 fileNametxt.Text = SplitFilePath[SplitFilePath.Length - 1];
-                // Only the immediate parent folder is shown here, so "C:\Jobs\A\x.mirinia" gives "A".
+                // Only the immediate parent folder is shown here, so "C:\Jobs\A\x.pfsc" gives "A".
                 // The path needs at least one backslash.
                 folderNametxt.Text = SplitFilePath[SplitFilePath.Length - 2];
             }

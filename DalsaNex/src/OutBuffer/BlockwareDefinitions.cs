@@ -902,31 +902,31 @@ namespace DalsaNex.OutBuffer
                                         }
                                         if (theConnection.Source.ParentDesignerItem == null) // Branch connection
                                         {
-                                            Connection realsourceArray = theConnection.Source.branchConnection; // Grab pushing connector
-                                            if (realsourceArray.Source.ParentDesignerItem == null)
+                                            Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
+                                            if (realSourceConnection.Source.ParentDesignerItem == null)
                                             {
                                                 // Follows branch links back to the connection that
                                                 // starts at a real item. This never ends if the
                                                 // chain has no real source.
                                                 do
                                                 {
-                                                    realsourceArray = realsourceArray.Source.branchConnection;
-                                                } while (realsourceArray.Source.ParentDesignerItem == null);
+                                                    realSourceConnection = realSourceConnection.Source.branchConnection;
+                                                } while (realSourceConnection.Source.ParentDesignerItem == null);
                                             }
 
-                                            if (realsourceArray.Source.ParentDesignerItem.itemType == "DataTagFlag")
+                                            if (realSourceConnection.Source.ParentDesignerItem.itemType == "DataTagFlag")
                                             {
                                                 if (theConnection.Sink.ParentDesignerItem == DI)
                                                 {
                                                     RealConnections.Add(theConnection);
                                                 }
                                             }
-                                            if (realsourceArray.Output != null && theConnection.Sink.ParentDesignerItem != DI)
+                                            if (realSourceConnection.Output != null && theConnection.Sink.ParentDesignerItem != DI)
                                             {
                                                 // A branch output overrides the slot for this
                                                 // output, so the printed entry comes from the
                                                 // branch's real source.
-                                                SourceArray[(theConnection.Output.outputNumber) - 1] = realsourceArray.Output;
+                                                SourceArray[(theConnection.Output.outputNumber) - 1] = realSourceConnection.Output;
 
                                                 if (theConnection.Sink.ParentDesignerItem.itemType == "AlarmTagFlag")
                                                 {
@@ -1234,15 +1234,15 @@ namespace DalsaNex.OutBuffer
                         {
                             if (theConnection.Source.ParentDesignerItem == null) // Branch connection
                             {
-                                Connection realsourceArray = theConnection.Source.branchConnection; // Grab pushing connector
-                                if (realsourceArray.Source.ParentDesignerItem == null)
+                                Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
+                                if (realSourceConnection.Source.ParentDesignerItem == null)
                                 {
                                     do
                                     {
-                                        realsourceArray = realsourceArray.Source.branchConnection;
-                                    } while (realsourceArray.Source.ParentDesignerItem == null);
+                                        realSourceConnection = realSourceConnection.Source.branchConnection;
+                                    } while (realSourceConnection.Source.ParentDesignerItem == null);
                                 }
-                                if (realsourceArray.Source.ParentDesignerItem != DI)
+                                if (realSourceConnection.Source.ParentDesignerItem != DI)
                                 {
                                     if (theConnection.Input != null)
                                     {
@@ -1355,59 +1355,59 @@ namespace DalsaNex.OutBuffer
                         {
                             if (theConnection.Source.ParentDesignerItem == null)
                             {
-                                Connection realsourceArray = theConnection.Source.branchConnection; // Grab pushing connector
-                                if (realsourceArray.Source.ParentDesignerItem == null)
+                                Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
+                                if (realSourceConnection.Source.ParentDesignerItem == null)
                                 {
                                     do
                                     {
-                                        realsourceArray = realsourceArray.Source.branchConnection;
-                                    } while (realsourceArray.Source.ParentDesignerItem == null);
+                                        realSourceConnection = realSourceConnection.Source.branchConnection;
+                                    } while (realSourceConnection.Source.ParentDesignerItem == null);
                                 }
                                 // Persistent inputs fed by something other than a block or offpage
                                 // keep a null source. They are later resolved to their own
                                 // parameter slot.
-                                if (realsourceArray.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realsourceArray.Source.ParentDesignerItem.itemType != "Block" && realsourceArray.Source.ParentDesignerItem.itemType != "OffpageConnector")
+                                if (realSourceConnection.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realSourceConnection.Source.ParentDesignerItem.itemType != "Block" && realSourceConnection.Source.ParentDesignerItem.itemType != "OffpageConnector")
                                 {
                                     PersistentSourceArray[(theConnection.Input.parameterNumber) - 1] = theConnection.Input;
                                 }
-                                else if (realsourceArray.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realsourceArray.Source.ParentDesignerItem.itemType == "Block")
+                                else if (realSourceConnection.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realSourceConnection.Source.ParentDesignerItem.itemType == "Block")
                                 {
-                                    VisualBlock sourceVB = (VisualBlock)(realsourceArray.Source.ParentDesignerItem.Content);
-                                    theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realsourceArray.Output.outputNumber;
+                                    VisualBlock sourceVB = (VisualBlock)(realSourceConnection.Source.ParentDesignerItem.Content);
+                                    theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realSourceConnection.Output.outputNumber;
                                     PersistentSourceArray[(theConnection.Input.parameterNumber) - 1] = theConnection.Input;
                                 }
-                                else if (realsourceArray.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realsourceArray.Source.ParentDesignerItem.itemType == "OffpageConnector")
+                                else if (realSourceConnection.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == true && realSourceConnection.Source.ParentDesignerItem.itemType == "OffpageConnector")
                                 {
-                                    if (realsourceArray.Source.ParentDesignerItem.offscreenBlock.Source.itemType == "OffpageConnector")
+                                    if (realSourceConnection.Source.ParentDesignerItem.offscreenBlock.Source.itemType == "OffpageConnector")
                                     {
-                                        VisualBlock sourceVB = (VisualBlock)(realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content);
-                                        DesignerCanvas parent = (DesignerCanvas)realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Parent;
+                                        VisualBlock sourceVB = (VisualBlock)(realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content);
+                                        DesignerCanvas parent = (DesignerCanvas)realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Parent;
                                         // A source on another node is named with the remote "It"
                                         // form so it matches an AnalogRemote or DiscreteRemote
                                         // entry. A source on the same node uses its local output
                                         // name.
                                         if (parent.Node != iNode.NodeNumber)
-                                            theConnection.Input.source = "N" + parent.Node + ".B" + sourceVB.blockNumber + ".It" + ((realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceOut.outputNumber) + sourceVB.Inputs.Count - 1);
+                                            theConnection.Input.source = "N" + parent.Node + ".B" + sourceVB.blockNumber + ".It" + ((realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceOut.outputNumber) + sourceVB.Inputs.Count - 1);
                                         else
-                                            theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realsourceArray.Output.outputNumber;
+                                            theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realSourceConnection.Output.outputNumber;
                                         PersistentSourceArray[(theConnection.Input.parameterNumber) - 1] = theConnection.Input;
                                     }
                                 }
-                                else if (realsourceArray.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == false && realsourceArray.Source.ParentDesignerItem.itemType == "Block")
+                                else if (realSourceConnection.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == false && realSourceConnection.Source.ParentDesignerItem.itemType == "Block")
                                 {
-                                    VisualBlock sourceVB = (VisualBlock)(realsourceArray.Source.ParentDesignerItem.Content);
-                                    theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realsourceArray.Output.outputNumber;
+                                    VisualBlock sourceVB = (VisualBlock)(realSourceConnection.Source.ParentDesignerItem.Content);
+                                    theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realSourceConnection.Output.outputNumber;
                                     InputSourceArray[(theConnection.Input.inputNumber) - 1] = theConnection.Input;
                                 }
 
-                                else if (realsourceArray.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == false && realsourceArray.Source.ParentDesignerItem.itemType == "OffpageConnector")
+                                else if (realSourceConnection.Source.ParentDesignerItem != DI && theConnection.Input != null && theConnection.Input.Persistent == false && realSourceConnection.Source.ParentDesignerItem.itemType == "OffpageConnector")
                                 {
-                                    VisualBlock sourceVB = (VisualBlock)(realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content);
-                                    DesignerCanvas parent = (DesignerCanvas)realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Parent;
+                                    VisualBlock sourceVB = (VisualBlock)(realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content);
+                                    DesignerCanvas parent = (DesignerCanvas)realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Parent;
                                     if (parent.Node != iNode.NodeNumber)
-                                        theConnection.Input.source = "N" + parent.Node + ".B" + ((VisualBlock)(realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content)).blockNumber + ".It" + ((realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceOut.outputNumber) + ((VisualBlock)(realsourceArray.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content)).Inputs.Count - 1);
+                                        theConnection.Input.source = "N" + parent.Node + ".B" + ((VisualBlock)(realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content)).blockNumber + ".It" + ((realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceOut.outputNumber) + ((VisualBlock)(realSourceConnection.Source.ParentDesignerItem.offscreenBlock.SourceBlock.Content)).Inputs.Count - 1);
                                     else
-                                        theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realsourceArray.Output.outputNumber;
+                                        theConnection.Input.source = "B" + sourceVB.blockNumber + ".O" + realSourceConnection.Output.outputNumber;
                                     InputSourceArray[(theConnection.Input.inputNumber) - 1] = theConnection.Input;
                                 }
 

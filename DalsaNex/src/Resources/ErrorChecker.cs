@@ -39,7 +39,7 @@ namespace DalsaNex.Resources
         /// Shows a modal warning about running under firmware below 5. openCheck calls it at most
         /// once per call, through its blockStorageError flag.
         /// </summary>
-        public void special3Errors()
+        public void showOldFirmwareWarning()
         {
             MessageBox.Show("THIS CONFIG WILL NOT RUN CORRECTLY WITH FIRMWARE VERSION 4 OR LOWER :\n\n" +
                 "1) The MIRINIA Controller firmware MUST be running version 5 (or higher)\n\n" +
@@ -264,7 +264,7 @@ namespace DalsaNex.Resources
         public bool openCheck(Node currentNode, BelviLia.MIRINIAConnection SelectedConnection, bool comp, bool specialerror)
         {
             bool returnBool = true;
-            // When true, the warning dialog may still be shown. Once special3Errors has run it is
+            // When true, the warning dialog may still be shown. Once showOldFirmwareWarning has run it is
             // set false, so the dialog appears at most once per call even when several checks
             // fail.
             bool blockStorageError = true;
@@ -281,7 +281,7 @@ namespace DalsaNex.Resources
                         {
                             if (blockStorageError)
                             {
-                                special3Errors();
+                                showOldFirmwareWarning();
                                 blockStorageError = false;
                             }
                         }
@@ -327,7 +327,7 @@ namespace DalsaNex.Resources
                                         {
                                             if (blockStorageError)
                                             {
-                                                special3Errors();
+                                                showOldFirmwareWarning();
                                                 blockStorageError = false;
                                             }
                                         }
@@ -352,7 +352,7 @@ namespace DalsaNex.Resources
                         {
                             if (blockStorageError)
                             {
-                                special3Errors();
+                                showOldFirmwareWarning();
                                 blockStorageError = false;
                             }
                         }
@@ -388,7 +388,7 @@ namespace DalsaNex.Resources
                                         {
                                             if (blockStorageError)
                                             {
-                                                special3Errors();
+                                                showOldFirmwareWarning();
                                                 blockStorageError = false;
                                             }
                                         }
@@ -423,7 +423,7 @@ namespace DalsaNex.Resources
                             {
                                 if (blockStorageError)
                                 {
-                                    special3Errors();
+                                    showOldFirmwareWarning();
                                     blockStorageError = false;
                                 }
                             }
@@ -439,7 +439,7 @@ namespace DalsaNex.Resources
                             {
                                 if (blockStorageError)
                                 {
-                                    special3Errors();
+                                    showOldFirmwareWarning();
                                     blockStorageError = false;
                                 }
                             }
@@ -486,7 +486,7 @@ namespace DalsaNex.Resources
                                             {
                                                 if (blockStorageError)
                                                 {
-                                                    special3Errors();
+                                                    showOldFirmwareWarning();
                                                     blockStorageError = false;
                                                 }
                                             }

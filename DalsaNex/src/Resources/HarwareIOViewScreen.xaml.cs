@@ -159,10 +159,10 @@ namespace DalsaNex.Resources
                             startaddress = Convert.ToInt32(i.Address) - 40000;
 
                         //convert the value found on memory to 2 bytes / Int16
-                        short tempTank = (short)(Convert.ToUInt16(Conn.ReadReg(startaddress)));
+                        short registerValue = (short)(Convert.ToUInt16(Conn.ReadReg(startaddress)));
 
                         //Converts the position value to the intended position(0-10,000 maps onto 0-1)
-                        double paraPosition = (Convert.ToDouble(tempTank)) / (100 * 100);
+                        double paraPosition = (Convert.ToDouble(registerValue)) / (100 * 100);
 
                         //scales the position value onto the 4-20 range
                         double paraValueReal = Math.Round(paraPosition * 16.0 + 4.0, 4);
@@ -180,10 +180,10 @@ namespace DalsaNex.Resources
                             startaddress = Convert.ToInt32(i.Address) - 40000;
 
                         //convert the value found on memory to 2 bytes / Int16
-                        short tempTank = (short)(Convert.ToUInt16(Conn.ReadReg(startaddress)));
+                        short registerValue = (short)(Convert.ToUInt16(Conn.ReadReg(startaddress)));
 
                         //Converts the position value to the intended position(0-10,000 maps onto 0-1)
-                        double paraPosition = (Convert.ToDouble(tempTank)) / (100 * 100);
+                        double paraPosition = (Convert.ToDouble(registerValue)) / (100 * 100);
 
                         //scales the position value onto the 4-20 range
                         double paraValueReal = Math.Round(paraPosition * 16.0 + 4.0, 4);
@@ -202,14 +202,14 @@ namespace DalsaNex.Resources
                             else if (Convert.ToInt32(i.Address) > 40000)
                                 startaddress = Convert.ToInt32(i.Address) - 40000;
 
-                            ushort tempTank = Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(startaddress)));
+                            ushort registerValue = Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(startaddress)));
                             // Bits 0 to 7 are tested in byte 1 of the converted pair and bits 8 to
                             // 15 in byte 0, shifted down by 8, e.g. bit 10 tests mask 4 in byte 0.
-                            byte[] tempTanks = Helper.CvtUInt16ToByte2(tempTank);
+                            byte[] registerBytes = Helper.CvtUInt16ToByte2(registerValue);
                             //Bit reader
 
                             int bitreader = 1 << i.bitLocation;
-                            string paraValueS = (tempTanks[1] & bitreader) > 0 ? "On" : "Off";
+                            string paraValueS = (registerBytes[1] & bitreader) > 0 ? "On" : "Off";
 
                             //updates value visible to the system
                             i.readValue = paraValueS.ToString();
@@ -222,12 +222,12 @@ namespace DalsaNex.Resources
                             else if (Convert.ToInt32(i.Address) > 40000)
                                 startaddress = Convert.ToInt32(i.Address) - 40000;
 
-                            ushort tempTank = Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(startaddress)));
-                            byte[] tempTanks = Helper.CvtUInt16ToByte2(tempTank);
+                            ushort registerValue = Convert.ToUInt16(Conn.ReadReg(Convert.ToInt32(startaddress)));
+                            byte[] registerBytes = Helper.CvtUInt16ToByte2(registerValue);
                             //Bit reader
 
                             int bitreader = 1 << (i.bitLocation - 8);
-                            string paraValueS = (tempTanks[0] & bitreader) > 0 ? "On" : "Off";
+                            string paraValueS = (registerBytes[0] & bitreader) > 0 ? "On" : "Off";
 
                             //updates value visible to the system
                             i.readValue = paraValueS.ToString();
@@ -245,12 +245,12 @@ namespace DalsaNex.Resources
                             else if (Convert.ToInt32(i.Address) > 40000)
                                 startaddress = Convert.ToInt32(i.Address) - 40000;
 
-                            ushort tempTank = Convert.ToUInt16(Conn.ReadReg(startaddress));
-                            byte[] tempTanks = Helper.CvtUInt16ToByte2(tempTank);
+                            ushort registerValue = Convert.ToUInt16(Conn.ReadReg(startaddress));
+                            byte[] registerBytes = Helper.CvtUInt16ToByte2(registerValue);
                             //Bit reader
 
                             int bitreader = 1 << i.bitLocation;
-                            string paraValueS = (tempTanks[1] & bitreader) > 0 ? "On" : "Off";
+                            string paraValueS = (registerBytes[1] & bitreader) > 0 ? "On" : "Off";
 
                             //updates value visible to the system
                             i.readValue = paraValueS.ToString();
@@ -263,12 +263,12 @@ namespace DalsaNex.Resources
                             else if (Convert.ToInt32(i.Address) > 40000)
                                 startaddress = Convert.ToInt32(i.Address) - 40000;
 
-                            ushort tempTank = Convert.ToUInt16(Conn.ReadReg(startaddress));
-                            byte[] tempTanks = Helper.CvtUInt16ToByte2(tempTank);
+                            ushort registerValue = Convert.ToUInt16(Conn.ReadReg(startaddress));
+                            byte[] registerBytes = Helper.CvtUInt16ToByte2(registerValue);
                             //Bit reader
 
                             int bitreader = 1 << (i.bitLocation - 8);
-                            string paraValueS = (tempTanks[0] & bitreader) > 0 ? "On" : "Off";
+                            string paraValueS = (registerBytes[0] & bitreader) > 0 ? "On" : "Off";
 
                             //updates value visible to the system
                             i.readValue = paraValueS.ToString();
