@@ -20,7 +20,7 @@ namespace DalsaNex
 
         basic_settup bas = basic_settup.Instance;
         NodeManager NMtoUse;
-        DalsaNex.Resources.MIRINIAEditPage fep = DalsaNex.Resources.MIRINIAEditPage.Instance;
+        DalsaNex.Resources.MIRINIAEditPage editPage = DalsaNex.Resources.MIRINIAEditPage.Instance;
         bool offpageable = false;
         
         public DesignerItem TagBlock { get; set; }
@@ -109,7 +109,7 @@ namespace DalsaNex
                 }
                 else
                 {
-                    NMtoUse = fep.NMtoUse;
+                    NMtoUse = editPage.NMtoUse;
                 }
                 // Setting true requires TagBlock and TagBlock.at to be non-null. Unlike
                 // cleanupOffPage, this path does not check them.

@@ -16,7 +16,7 @@ namespace DalsaNex
     public class DataTag
     {
         basic_settup bas = basic_settup.Instance;
-        MIRINIAEditPage fep = MIRINIAEditPage.Instance;
+        MIRINIAEditPage editPage = MIRINIAEditPage.Instance;
         /// <summary>
         /// The static converter is initialized before any instance field, so it can be used here
         /// even though it is declared below.
@@ -79,7 +79,7 @@ namespace DalsaNex
                 }
                 else
                 {
-                    NMtoUse = fep.NMtoUse;
+                    NMtoUse = editPage.NMtoUse;
                 }
                 // Enabling needs TagBlock and TagBlock.dt to be set, because the connector is
                 // keyed by TagBlock.dt.Name.

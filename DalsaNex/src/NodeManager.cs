@@ -111,7 +111,7 @@ namespace DalsaNex
 
         private basic_settup bas;
 
-        private MIRINIAEditPage fep;
+        private MIRINIAEditPage editPage;
 
         public int defaultOffset = 0;
 
@@ -185,7 +185,7 @@ namespace DalsaNex
             inheritanceManager = new InheritanceManager();
             ExistingCanvas = new List<DesignerCanvas>();
             bas = basic_settup.Instance;
-            fep = MIRINIAEditPage.Instance;
+            editPage = MIRINIAEditPage.Instance;
             Nodes = new Dictionary<int, Node>();
         }
 
@@ -651,8 +651,8 @@ namespace DalsaNex
                     //Changes the title bar of the file ot the new file name.
                     if(bas!=null)
                         bas.changeTitleBar();
-                    if (fep != null)
-                        fep.changeTitleBar();
+                    if (editPage != null)
+                        editPage.changeTitleBar();
 
                     BelviLia.GlobalVariables.ChangesMade = false;
                     return;
@@ -777,8 +777,8 @@ namespace DalsaNex
                     BelviLia.GlobalVariables.FileName = openFileDialog.FileName;
                     if (bas != null)
                         bas.changeTitleBar();
-                    if (fep != null)
-                        fep.changeTitleBar();
+                    if (editPage != null)
+                        editPage.changeTitleBar();
 
                     if (FileChecker.CheckSignature(openFileDialog.FileName, 3, "1F-8B-08"))
                     {
@@ -809,8 +809,8 @@ namespace DalsaNex
                     BelviLia.GlobalVariables.FileName = file;
                     if (bas != null)
                         bas.changeTitleBar();
-                    if (fep != null)
-                        fep.changeTitleBar();
+                    if (editPage != null)
+                        editPage.changeTitleBar();
 
                     if (FileChecker.CheckSignature(file, 3, "1F-8B-08"))
                     {
@@ -1013,8 +1013,8 @@ namespace DalsaNex
                     }
                 }
                 colorOffpages();
-                if (fep != null)
-                    fep.postOpenVisualChanges();
+                if (editPage != null)
+                    editPage.postOpenVisualChanges();
             }
         }
 
