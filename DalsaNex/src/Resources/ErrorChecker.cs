@@ -37,7 +37,7 @@ namespace DalsaNex.Resources
 
         /// <summary>
         /// Shows a modal warning about running under firmware below 5. openCheck calls it at most
-        /// once per call, through its blockStorageError flag.
+        /// once per call, through its firmwareWarningPending flag.
         /// </summary>
         public void showOldFirmwareWarning()
         {
@@ -264,10 +264,10 @@ namespace DalsaNex.Resources
         public bool openCheck(Node currentNode, BelviLia.MIRINIAConnection SelectedConnection, bool comp, bool specialerror)
         {
             bool returnBool = true;
-            // When true, the warning dialog may still be shown. Once showOldFirmwareWarning has run it is
-            // set false, so the dialog appears at most once per call even when several checks
-            // fail.
-            bool blockStorageError = true;
+            // When true, the warning dialog may still be shown. Once showOldFirmwareWarning has
+            // run it is set false, so the dialog appears at most once per call even when several
+            // checks fail.
+            bool firmwareWarningPending = true;
 
             if (comp)
             {
@@ -279,10 +279,10 @@ namespace DalsaNex.Resources
                     {
                         if (specialerror)
                         {
-                            if (blockStorageError)
+                            if (firmwareWarningPending)
                             {
                                 showOldFirmwareWarning();
-                                blockStorageError = false;
+                                firmwareWarningPending = false;
                             }
                         }
                         addError("BlockStorageOutOfRange", "Firmware below firmware 5 only has 256 units of block storage, you will not be able to write this config.  You must upgrade to firmware 5 for more storage.");
@@ -306,7 +306,7 @@ namespace DalsaNex.Resources
                             DTTOs.Add(numItem.Key, numItem.Value);
                         }
                     }
-                    bool gperror = true;
+                    bool noConflictYet = true;
                     if (DTTOs.Count > 0)
                     {
                         foreach (int blockNum in DTTOs.Keys)
@@ -318,17 +318,17 @@ namespace DalsaNex.Resources
                             {
                                 if (currentNode.blockNum.numberedVisualBlockList[blockNum + 1].blockStorage > 0)
                                 {
-                                    // gperror only limits how often the warning dialog is offered.
+                                    // noConflictYet only limits how often the warning dialog is offered.
                                     // Every conflicting pair is still logged.
-                                    if (gperror)
+                                    if (noConflictYet)
                                     {
-                                        gperror = false;
+                                        noConflictYet = false;
                                         if (specialerror)
                                         {
-                                            if (blockStorageError)
+                                            if (firmwareWarningPending)
                                             {
                                                 showOldFirmwareWarning();
-                                                blockStorageError = false;
+                                                firmwareWarningPending = false;
                                             }
                                         }
                                     }
@@ -350,10 +350,10 @@ namespace DalsaNex.Resources
                     {
                         if (specialerror)
                         {
-                            if (blockStorageError)
+                            if (firmwareWarningPending)
                             {
                                 showOldFirmwareWarning();
-                                blockStorageError = false;
+                                firmwareWarningPending = false;
                             }
                         }
                         addError("BlockStorageOutOfRange", "Firmware below firmware 5 only has 256 units of block storage, you will not be able to write this config.  You must upgrade to firmware 5 for more storage.");
@@ -372,7 +372,7 @@ namespace DalsaNex.Resources
                             DTTOs.Add(numItem.Key, numItem.Value);
                         }
                     }
-                    bool gperror = true;
+                    bool noConflictYet = true;
                     if (DTTOs.Count > 0)
                     {
                         foreach (int blockNum in DTTOs.Keys)
@@ -381,15 +381,15 @@ namespace DalsaNex.Resources
                             {
                                 if (currentNode.blockNum.numberedVisualBlockList[blockNum + 1].blockStorage > 0)
                                 {
-                                    if (gperror)
+                                    if (noConflictYet)
                                     {
-                                        gperror = false;
+                                        noConflictYet = false;
                                         if (specialerror)
                                         {
-                                            if (blockStorageError)
+                                            if (firmwareWarningPending)
                                             {
                                                 showOldFirmwareWarning();
-                                                blockStorageError = false;
+                                                firmwareWarningPending = false;
                                             }
                                         }
                                     }
@@ -421,10 +421,10 @@ namespace DalsaNex.Resources
                         {
                             if (specialerror)
                             {
-                                if (blockStorageError)
+                                if (firmwareWarningPending)
                                 {
                                     showOldFirmwareWarning();
-                                    blockStorageError = false;
+                                    firmwareWarningPending = false;
                                 }
                             }
                             addError("BlockStorageOutOfRange", "Firmware below firmware 5 only has 256 units of block storage, you will not be able to write this config.  You must upgrade to firmware 5 for more storage.");
@@ -437,10 +437,10 @@ namespace DalsaNex.Resources
                         {
                             if (specialerror)
                             {
-                                if (blockStorageError)
+                                if (firmwareWarningPending)
                                 {
                                     showOldFirmwareWarning();
-                                    blockStorageError = false;
+                                    firmwareWarningPending = false;
                                 }
                             }
                             addError("BlockStorageOutOfRange", "Firmware below firmware 5 only has 256 units of block storage, you will not be able to write this config.  You must upgrade to firmware 5 for more storage.");
@@ -470,7 +470,7 @@ namespace DalsaNex.Resources
                                 DTTOs.Add(numItem.Key, numItem.Value);
                             }
                         }
-                        bool gperror = true;
+                        bool noConflictYet = true;
                         if (DTTOs.Count > 0)
                         {
                             foreach (int blockNum in DTTOs.Keys)
@@ -479,15 +479,15 @@ namespace DalsaNex.Resources
                                 {
                                     if (currentNode.blockNum.numberedVisualBlockList[blockNum + 1].blockStorage > 0)
                                     {
-                                        if (gperror)
+                                        if (noConflictYet)
                                         {
-                                            gperror = false;
+                                            noConflictYet = false;
                                             if (specialerror)
                                             {
-                                                if (blockStorageError)
+                                                if (firmwareWarningPending)
                                                 {
                                                     showOldFirmwareWarning();
-                                                    blockStorageError = false;
+                                                    firmwareWarningPending = false;
                                                 }
                                             }
                                         }
