@@ -227,15 +227,16 @@ namespace DalsaNex.OutBuffer
         }
 
         /// <summary>
-        /// Follows branch links back to the item that drives the connection.
+        /// Follows branch links back to the connection that starts at a real item, the one that
+        /// drives this connection. This never ends if the chain has no real source.
         /// </summary>
-        private static DesignerItem realSourceItem(Connection connection)
+        private static Connection findRealSource(Connection connection)
         {
             while (connection.Source.ParentDesignerItem == null)
             {
                 connection = connection.Source.branchConnection;
             }
-            return connection.Source.ParentDesignerItem;
+            return connection;
         }
 
         /// <summary>
@@ -902,17 +903,7 @@ namespace DalsaNex.OutBuffer
                                         }
                                         if (theConnection.Source.ParentDesignerItem == null) // Branch connection
                                         {
-                                            Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
-                                            if (realSourceConnection.Source.ParentDesignerItem == null)
-                                            {
-                                                // Follows branch links back to the connection that
-                                                // starts at a real item. This never ends if the
-                                                // chain has no real source.
-                                                do
-                                                {
-                                                    realSourceConnection = realSourceConnection.Source.branchConnection;
-                                                } while (realSourceConnection.Source.ParentDesignerItem == null);
-                                            }
+                                            Connection realSourceConnection = findRealSource(theConnection);
 
                                             if (realSourceConnection.Source.ParentDesignerItem.itemType == "DataTagFlag")
                                             {
@@ -1054,7 +1045,7 @@ namespace DalsaNex.OutBuffer
             {
                 // Sorting by data tag name gives a stable order for remote inputs that does not
                 // depend on drawing order.
-                List<Connection> realConnOrdered = RealConnections.OrderBy(connection => realSourceItem(connection).dt.Name).ToList();
+                List<Connection> realConnOrdered = RealConnections.OrderBy(connection => findRealSource(connection).Source.ParentDesignerItem.dt.Name).ToList();
                 foreach (Connection aConnection in realConnOrdered)
                 {
                     if (aConnection != null)
@@ -1234,14 +1225,7 @@ namespace DalsaNex.OutBuffer
                         {
                             if (theConnection.Source.ParentDesignerItem == null) // Branch connection
                             {
-                                Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
-                                if (realSourceConnection.Source.ParentDesignerItem == null)
-                                {
-                                    do
-                                    {
-                                        realSourceConnection = realSourceConnection.Source.branchConnection;
-                                    } while (realSourceConnection.Source.ParentDesignerItem == null);
-                                }
+                                Connection realSourceConnection = findRealSource(theConnection);
                                 if (realSourceConnection.Source.ParentDesignerItem != DI)
                                 {
                                     if (theConnection.Input != null)
@@ -1355,14 +1339,7 @@ namespace DalsaNex.OutBuffer
                         {
                             if (theConnection.Source.ParentDesignerItem == null)
                             {
-                                Connection realSourceConnection = theConnection.Source.branchConnection; // Grab pushing connector
-                                if (realSourceConnection.Source.ParentDesignerItem == null)
-                                {
-                                    do
-                                    {
-                                        realSourceConnection = realSourceConnection.Source.branchConnection;
-                                    } while (realSourceConnection.Source.ParentDesignerItem == null);
-                                }
+                                Connection realSourceConnection = findRealSource(theConnection);
                                 // Persistent inputs fed by something other than a block or offpage
                                 // keep a null source. They are later resolved to their own
                                 // parameter slot.
