@@ -53,7 +53,7 @@ namespace DalsaNex
         public delegate void ReadWatchValues();
 
         /// <summary>
-        /// Returns false when polling did not start, so the caller ends this examiner.
+        /// Returns false when polling did not start; the examiner has then ended itself.
         /// </summary>
         public bool startExaminer()
         {
@@ -68,6 +68,7 @@ namespace DalsaNex
                 theThread.Start();
                 return true;
             }
+            endExaminer();
             return false;
         }
 
@@ -521,11 +522,11 @@ namespace DalsaNex
                                     // Checking for '?' stops " ?" from being added again on every
                                     // failed poll. A value that was never filled is null and is
                                     // marked as well.
-                                    if (aConnection.Input != null && aConnection.InputName == displayName && (aConnection.Input.readValue == null || !aConnection.Input.readValue.Contains('?')))
+                                    if (aConnection.Input != null && aConnection.InputName == displayName && unmarked(aConnection.Input.readValue))
                                     {
                                         aConnection.Input.readValue = aConnection.Input.readValue + " ?";
                                     }
-                                    if (aConnection.Output != null && aConnection.Output.Name == displayName && (aConnection.LiveValue == null || !aConnection.LiveValue.Contains('?')))
+                                    if (aConnection.Output != null && aConnection.Output.Name == displayName && unmarked(aConnection.LiveValue))
                                     {
                                         aConnection.LiveValue = aConnection.LiveValue + " ?";
                                     }
@@ -543,14 +544,14 @@ namespace DalsaNex
                         string[] whereToLook = InOuttoAddressTable[thatItem][k + 1].Split('.');
                         foreach (Input thisInput in block.Inputs)
                         {
-                            if (thisInput.Name == displayName && (thisInput.readValue == null || !thisInput.readValue.Contains('?')))
+                            if (thisInput.Name == displayName && unmarked(thisInput.readValue))
                             {
                                 thisInput.readValue = thisInput.readValue + " ?";
                             }
                         }
                         foreach (Output thisOutput in block.Outputs)
                         {
-                            if (thisOutput.Name == displayName && (thisOutput.readValue == null || !thisOutput.readValue.Contains('?')))
+                            if (thisOutput.Name == displayName && unmarked(thisOutput.readValue))
                             {
                                 thisOutput.readValue = thisOutput.readValue + " ?";
                             }
@@ -580,7 +581,7 @@ namespace DalsaNex
                                                 VisualBlock currBlock = aConnection.Sink.ParentDesignerItem.Content as VisualBlock;
                                                 foreach (Input thisInput in currBlock.Inputs)
                                                 {
-                                                    if (thisInput.Name == aConnection.InputName && (thisInput.readValue == null || !thisInput.readValue.Contains('?')))
+                                                    if (thisInput.Name == aConnection.InputName && unmarked(thisInput.readValue))
                                                     {
                                                         thisInput.readValue = thisInput.readValue + " ?";
                                                     }
@@ -598,6 +599,15 @@ namespace DalsaNex
             // This runs on the UI thread, so it aborts the polling thread from outside that thread
             // once the display has been marked lost.
             theThread.Abort();
+        }
+
+        /// <summary>
+        /// True while a value does not carry the lost-communication mark " ?" yet. A value that
+        /// was never filled is null, and unmarked too.
+        /// </summary>
+        private static bool unmarked(string value)
+        {
+            return value == null || !value.Contains('?');
         }
 
         //Slow, calls the functions above.

@@ -2941,7 +2941,6 @@ namespace DalsaNex
                     newEx = new Examiner(Nodes[tbi.nodeNumber].NodePages[tbi.pageNumber], this);
                     if (!newEx.startExaminer())
                     {
-                        newEx.endExaminer();
                         newEx = null;
                     }
                 }
@@ -2972,7 +2971,6 @@ namespace DalsaNex
                 }
                 else
                 {
-                    newEx.endExaminer();
                     newEx = null;
                 }
             }
