@@ -411,7 +411,7 @@ namespace DalsaNex.Resources
             else
             {
                 // A coil already held by this block is accepted again without any change.
-                if (bas.thisNodeManager.MDBList.usedCoils[coil] != this.sinkBlocktoTag)
+                if (coilTaken)
                 {
                     MessageBox.Show("Modbus address already in use, choose another","Repeat Modbus address",MessageBoxButton.OK);
                     getout = false;

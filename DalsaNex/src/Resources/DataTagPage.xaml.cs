@@ -709,7 +709,7 @@ namespace DalsaNex.Resources
                 {
                     // Reaching this line means the typed address is already a key. When it belongs
                     // to this same block, the check is silently accepted.
-                    if (bas.thisNodeManager.MDBList.usedRegs[Convert.ToInt16(textmod.Text)] != sinkBlocktoTag)
+                    if (regTaken)
                     {
                         System.Windows.MessageBox.Show("Modbus address already in use, choose another", "Repeat Modbus address", System.Windows.MessageBoxButton.OK);
                         textmod.Text = bas.thisNodeManager.MDBList.findnextavailableRegister().ToString();
@@ -735,7 +735,7 @@ namespace DalsaNex.Resources
                 }
                 else
                 {
-                    if (bas.thisNodeManager.MDBList.usedCoils[Convert.ToInt16(textmod.Text)] != sinkBlocktoTag)
+                    if (coilTaken)
                     {
                         System.Windows.MessageBox.Show("Modbus address already in use, choose another", "Repeat Modbus address", System.Windows.MessageBoxButton.OK);
                         textmod.Text = bas.thisNodeManager.MDBList.findnextavailableCoil().ToString();
