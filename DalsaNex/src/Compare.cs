@@ -449,7 +449,9 @@ namespace DalsaNex
                     BlockOutput.Add(" " + x + "          Function Mismatch                               " + (x < localList.Count ? localList[x].DisplayName : "Missing 1") + "       " + (x < readBlockList.Count ? readBlockList[x].DisplayName : "Missing 2"));
                     continue;
                 }
-                if (readBlockList[x].FunctionNum != localList[x].FunctionNum)
+                // A block of the same function but another number of inputs (from another item
+                // set) is a mismatch too, as its inputs cannot be paired one to one.
+                if (readBlockList[x].FunctionNum != localList[x].FunctionNum || readBlockList[x].Inputs.Count != localList[x].Inputs.Count)
                 {
                     // Mismatched blocks add no inputs to the shared lists.
                     BlockOutput.Add(" " + x + "          Function Mismatch                               " + localList[x].DisplayName + "       " + readBlockList[x].DisplayName);

@@ -413,13 +413,13 @@ namespace DalsaNex
             if (comp)
             {
                 int maxallowed = CompareVariables.MAX_BLOCK_STORAGE;
-                int storagetotal = blockStorageTotal;
+                int storagetotal = BlockStorageTotal;
                 if (storagetotal > maxallowed)
                 {
                     newcheck.addError("Block Storage Exceeded", "You've Exceeded the maximum amount of block storage space.\nMax Allowed :" + maxallowed + "\nCurrent Block Storage Requested :" + storagetotal);
                 }
                 int retmaxallowed = CompareVariables.MAX_BLOCK_RETENTIVE_STORAGE;
-                int retstoragetotal = blockRetStorageTotal;
+                int retstoragetotal = BlockRetStorageTotal;
                 if (retstoragetotal > retmaxallowed)
                 {
                     newcheck.addError("Block Retentive Storage Exceeded", "You've Exceeded the maximum amount of block retentive storage space.\nMax Allowed :" + retmaxallowed + "\nCurrent Block Retentive Storage Requested :" + retstoragetotal);
@@ -429,13 +429,13 @@ namespace DalsaNex
             else
             {
                 int maxallowed = GlobalVariables.MAX_BLOCK_STORAGE;
-                int storagetotal = blockStorageTotal;
+                int storagetotal = BlockStorageTotal;
                 if (storagetotal > maxallowed)
                 {
                     newcheck.addError("Block Storage Exceeded", "You've Exceeded the maximum amount of block storage space.\nMax Allowed :" + maxallowed + "\nCurrent Block Storage Requested :" + storagetotal);
                 }
                 int retmaxallowed = GlobalVariables.MAX_BLOCK_RETENTIVE_STORAGE;
-                int retstoragetotal = blockRetStorageTotal;
+                int retstoragetotal = BlockRetStorageTotal;
                 if (retstoragetotal > retmaxallowed)
                 {
                     newcheck.addError("Block Retentive Storage Exceeded", "You've Exceeded the maximum amount of block retentive storage space.\nMax Allowed :" + retmaxallowed + "\nCurrent Block Retentive Storage Requested :" + retstoragetotal);

@@ -24,10 +24,11 @@ namespace DalsaNex.OutBuffer
             basic_settup page = basic_settup.Instance;
             Node dcNode = page.thisNodeManager.Nodes[dc.Node];
             // The increment and the next number are read from the page text boxes on every call.
-            // Text that is not numeric, or that falls outside the Int16 range, makes the
-            // conversion throw.
-            this.Incrementer = Convert.ToInt16(page.blockIncrement.Text);
-            int nextNum = Convert.ToInt16(page.nextBlockNumber.Text);
+            // Text that is not numeric, or that falls outside the Int16 range, gives way to the
+            // node's own value, which the boxes' handlers keep at their last valid number.
+            short increment, next;
+            this.Incrementer = Int16.TryParse(page.blockIncrement.Text, out increment) ? increment : dcNode.nextBlockincrement;
+            int nextNum = Int16.TryParse(page.nextBlockNumber.Text, out next) ? next : dcNode.nextBlocknum;
 
             // A count of 0 or 4 moves to 5, which allows for the four reserved blocks plus this
             // one. Any other count is incremented by one. For example, with nextNum 10 and an

@@ -79,12 +79,12 @@ namespace DalsaNex.Resources
             DataGridRow row = e.Row;
             DataGridColumn column = e.Column;
 
-            // The row item must be an Input, and Min1 and Max1 must parse as Int16 before the try
-            // block, so a limit outside -32768..32767 or a non-numeric limit throws here and is
-            // not caught.
+            // The row item must be an Input, and Min1 and Max1 must parse as Int32 before the try
+            // block, so a non-numeric limit throws here and is not caught. Unsigned 16-bit limits
+            // such as 65535 fit.
             Input dataCast = (Input)row.Item;
-            int max = Convert.ToInt16(dataCast.Max1);
-            int min = Convert.ToInt16(dataCast.Min1);
+            int max = Convert.ToInt32(dataCast.Max1);
+            int min = Convert.ToInt32(dataCast.Min1);
             System.Windows.Controls.TextBox value = (System.Windows.Controls.TextBox)e.EditingElement;
 
             try

@@ -41,9 +41,9 @@ namespace DalsaNex.Resources
             DataGridRow dgr = (DataGridRow)e.Row;
             BelviLia.Input thisInput = (BelviLia.Input)dgr.Item;
             // Alert the user if he changed the contents of the cell to an invalid value.
-            short previousValue = Convert.ToInt16(thisInput.Value);
-            short max = Convert.ToInt16(thisInput.Max1);
-            short min = Convert.ToInt16(thisInput.Min1);
+            int previousValue = Convert.ToInt32(thisInput.Value);
+            int max = Convert.ToInt32(thisInput.Max1);
+            int min = Convert.ToInt32(thisInput.Min1);
             TextBox textBox = (TextBox)e.EditingElement;
             try
             {
